@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+using Moonwalk;
+using Moonwalk.Info;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+using Microsoft.Xna.Framework.Net;
+using Microsoft.Xna.Framework.Storage;
+
+
+namespace Moonwalk
+{
+    /// <summary>
+    /// Parallax background: each sprite layer has its own camera whose zoom sets how fast it
+    /// scrolls relative to the main camera.
+    /// </summary>
+    [Serializable]
+    [XmlRoot(Namespace = null, IsNullable = true, ElementName = "ScrollingBackground")]
+    public class ScrollingBackground
+    {
+        public List<Sprite> layers;
+        /// <summary>
+        /// Zooms is matched to layers by index, so both lists must have the same length and order.
+        /// </summary>
+        public List<float> Zooms;
+        public float zoomFactor = .12f;
+        [XmlIgnore()]
+        private List<XNA2dCamera> cameras = new List<XNA2dCamera>();
+        public bool enabled = true;
+
+
+        public ScrollingBackground()
+        {
+        }
+
+        /// <summary>
+        /// Cameras are not serialized, so after XML loading they are rebuilt here from Zooms.
+        /// Calling this twice adds duplicate cameras.
+        /// </summary>
+        public void loadAssets()
+        {
+            foreach (Sprite sprite in layers)
+            {
+                sprite.loadAssets();
+            }
+            foreach (float z in Zooms)
+            {
+                var zoom = (float)z;
+                var cam = new XNA2dCamera(0, 0, GameInfo.SCREENX, GameInfo.SCREENY, Program.game);
+                cam.Zoom = new Vector2(zoom, zoom);
+                cameras.Add(cam);
+            }
+        }
+
+        public ScrollingBackground(List<Sprite> layers, List<float> zooms)
+        {
+            if (enabled)
+            {
+                this.layers = layers;
+                this.Zooms = zooms;
+                cameras = new List<XNA2dCamera>();
+                foreach (float z in zooms)
+                {
+                    var zoom = (float)z;
+                    var cam = new XNA2dCamera(0, 0, GameInfo.SCREENX, GameInfo.SCREENY, Program.game);
+                    cam.Zoom = new Vector2(zoom, zoom);
+                    cameras.Add(cam);
+                }
+                foreach (Sprite sprite in layers)
+                {
+                    // Scale is the inverse of the zoom so a layer looks the same size on screen;
+                    // e.g. zoom 0.5 gives scale 2. A zoom of 0 gives infinity. IndexOf finds the
+                    // first equal sprite, so a sprite listed twice reuses the first zoom.
+                    sprite.scale = 1/zooms.ElementAt<float>(layers.IndexOf(sprite));
+                }
+            }
+        }
+
+
+        public void update(GameTime delta)
+        {
+            if(enabled)
+            foreach (XNA2dCamera cam in cameras)
+            {
+                // Position is scaled by the main zoom so the layer camera tracks the main camera
+                // in screen space.
+                cam.Position = Game.camera.Position*Game.camera.Zoom;
+                cam.Rotation = Game.camera.Rotation;
+            }
+        }
+
+        public void render(GameTime delta)
+        {
+            if (enabled)
+            foreach (Sprite sprite in layers)
+            {
+                // Skipped while the zoom is infinite to avoid tiling with non-finite bounds.
+                if (!float.IsInfinity(Game.cameraController.currentZoom))
+                {
+                    // Start point backs off 1000/zoom from the camera, then is divided and
+                    // remultiplied by the texture size; with no rounding in between, the net start
+                    // is simply -1000/zoom.
+                    float x = (float)((Game.camera.Position.X - 1000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.X) / sprite.texture.Width);
+                    float y = (float)((Game.camera.Position.Y - 1000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.Y) / sprite.texture.Height);
+                    x *= sprite.texture.Width;
+                    y *= sprite.texture.Height;
+                    x -= Game.camera.Position.X;
+                    y -= Game.camera.Position.Y;
+                    Game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None, cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).ViewTransformationMatrix());
+                    // Tiles cover 2000/zoom units per axis, stepping by the scaled texture size;
+                    // e.g. zoom 0.5 covers 4000 units.
+                    for (float i = x; i < x + 2000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.X; i += sprite.texture.Width * sprite.scale)
+                    {
+                        for (float j = y; j < y + 2000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.Y; j += sprite.texture.Height * sprite.scale)
+                        {
+                            Game.spriteBatch.Draw(sprite.texture, new Vector2(i, j), null, Color.White, 0f, Vector2.Zero, sprite.scale, SpriteEffects.None, sprite.layer);
+                        }
+                    }
+                    Game.spriteBatch.End();
+                }
+            }
+        }
+    }
+}
