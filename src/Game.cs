@@ -5,10 +5,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using Box2DX.Common;
 using Box2DX.Collision;
@@ -105,8 +103,6 @@ namespace Moonwalk
             // Setup antialiasing
             graphics.PreferMultiSampling = true;
             graphics.ApplyChanges();
-            base.GraphicsDevice.RenderState.MultiSampleAntiAlias = true;
-            graphics.GraphicsDevice.RenderState.MultiSampleAntiAlias = true;
             graphics.ApplyChanges();
 
             graphics.PreferredBackBufferHeight = GameInfo.SCREENY;

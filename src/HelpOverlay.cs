@@ -79,7 +79,7 @@ namespace Moonwalk
                 {
                     // Alpha is 10 divided by the zoom, cast to a byte. For example, a zoom of 0.1
                     // gives 100.
-                    Game.spriteBatch.DrawString(font, text, Helpers.worldToScreen(parent.getBody().getPosition()) + new Vector2(25, 25), new Color(255, 255, 255, (byte) (10.0f / Game.cameraController.currentZoom)), Helpers.FULLROTATION - Game.camera.Rotation, Vector2.Zero, 1.0f / Game.cameraController.currentZoom, 0, 0);
+                    Game.spriteBatch.DrawString(font, text, Helpers.worldToScreen(parent.getBody().getPosition()) + new Vector2(25, 25), new Color((byte)255, (byte)255, (byte)255, (byte) (10.0f / Game.cameraController.currentZoom)), Helpers.FULLROTATION - Game.camera.Rotation, Vector2.Zero, 1.0f / Game.cameraController.currentZoom, 0, 0);
                 }
                 else if (isCreditsOverlay)
                 {
@@ -92,12 +92,12 @@ namespace Moonwalk
                     Vector2 offset = new Vector2(-1 * direction.Y, direction.X);
                     offset.Normalize();
                     screenPosition += offset * -100;
-                    Game.spriteBatch.DrawString(font, text, screenPosition, new Color(255, 255, 255, (byte) 100), angle, Vector2.Zero, 1.0f / Game.cameraController.currentZoom, 0, 0);
+                    Game.spriteBatch.DrawString(font, text, screenPosition, new Color((byte)255, (byte)255, (byte)255, (byte) 100), angle, Vector2.Zero, 1.0f / Game.cameraController.currentZoom, 0, 0);
 
                 }
                 else
                 {
-                    Game.spriteBatch.DrawString(font, text, Helpers.worldToScreen(parent.getBody().getPosition()) + new Vector2(25, 25), new Color(255, 255, 255, (byte) 100), Helpers.FULLROTATION - Game.camera.Rotation,
+                    Game.spriteBatch.DrawString(font, text, Helpers.worldToScreen(parent.getBody().getPosition()) + new Vector2(25, 25), new Color((byte)255, (byte)255, (byte)255, (byte) 100), Helpers.FULLROTATION - Game.camera.Rotation,
                     Vector2.Zero, 1.0f / Game.cameraController.currentZoom, 0, 0);
                 }
 

@@ -4,6 +4,7 @@ using System.Text;
 using System.IO;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
+using Moonwalk.Info;
 
 namespace Moonwalk
 {

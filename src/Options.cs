@@ -115,8 +115,7 @@ namespace Moonwalk
             toSave.MusicVolume = (float)Double.Parse(musicVolume.Text);
             toSave.SFXVolume = (float)Double.Parse(SFXVolume.Text);
             toSave.VoiceVolume = (float)Double.Parse(voiceVolume.Text);
-            // Items look like "1280 x 720 x 60HZ", so splitting gives "1280", "720" and "60HZ";
-            // only the first two are used.
+            // Items look like "1280 x 720", so splitting gives "1280" and "720".
             Regex sep = new Regex(" x ");
             string[] resString = sep.Split(resolutions.Text);
             // If no resolution was picked the text has no separator, so the current size is kept.
@@ -293,7 +292,7 @@ namespace Moonwalk
             DisplayModeCollection modes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes;
             foreach (DisplayMode d in modes)
             {
-                resolutions.Items.Add(d.Width + " x " + d.Height + " x " + d.RefreshRate + "HZ");
+                resolutions.Items.Add(d.Width + " x " + d.Height);
             }
         }
 

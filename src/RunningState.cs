@@ -48,7 +48,7 @@ namespace Moonwalk
             Game.scrollingBackground.render(gameTime);
             // Entities draw in world space through the camera transform. The level draws
             // afterwards in a second batch with no transform, which puts it in screen space.
-            Game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState, Game.transform);
+            Game.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, transformMatrix: Game.transform);
             Game.render_ents(gameTime);
             Game.spriteBatch.End();
             Game.pfxManager.render(gameTime);

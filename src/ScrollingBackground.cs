@@ -8,11 +8,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 
 namespace Moonwalk
@@ -113,7 +110,7 @@ namespace Moonwalk
                     y *= sprite.texture.Height;
                     x -= Game.camera.Position.X;
                     y -= Game.camera.Position.Y;
-                    Game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None, cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).ViewTransformationMatrix());
+                    Game.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, transformMatrix: cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).ViewTransformationMatrix());
                     // Tiles cover 2000/zoom units per axis, stepping by the scaled texture size;
                     // e.g. zoom 0.5 covers 4000 units.
                     for (float i = x; i < x + 2000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.X; i += sprite.texture.Width * sprite.scale)

@@ -27,7 +27,7 @@ namespace Moonwalk
         /// </summary>
         public override void render(GameTime delta)
         {
-            Game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            Game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             if (adTimer1.hasTriggered())
             {
                 Game.spriteBatch.Draw(cmulogo, new Vector2(GameInfo.SCREENX / 2 - cmulogo.Width / 2, GameInfo.SCREENY / 2 - cmulogo.Height / 2), Color.White);

@@ -171,10 +171,9 @@ namespace Moonwalk
             // reopened afterwards with the world transform.
             Game.spriteBatch.End();
             current.render(t);
-            Game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
-                                   SpriteSortMode.Immediate,
-                                   SaveStateMode.SaveState,
-                                   Game.transform);
+            Game.spriteBatch.Begin(SpriteSortMode.Immediate,
+                                   BlendState.NonPremultiplied,
+                                   transformMatrix: Game.transform);
          }
       }
 

@@ -8,8 +8,10 @@ using Math = System.Math;
 
 namespace Moonwalk.Info
 {
-    class Helpers
+    static class Helpers
     {
+        public const float FULLROTATION = (float)(Math.PI * 2);
+        public const float QUARTERROTATION = (float)(Math.PI / 2);
 
         public static Random generator = new Random();
 
@@ -88,7 +90,7 @@ namespace Moonwalk.Info
             return new Vector2((float)other.Length(), (float)Math.Atan2(other.Y, other.X));
         }
 
-        public static Vector2 toVector2(Box2DX.Common.Vec2 other)
+        public static Vector2 toVector2(this Box2DX.Common.Vec2 other)
         {
             return new Vector2(other.X, other.Y);
         }
@@ -170,7 +172,7 @@ namespace Moonwalk.Info
         }
 
         //Converts a Vector2 into Vec2.
-        public static Vec2 toVec2(Vector2 other)
+        public static Vec2 toVec2(this Vector2 other)
         {
             return new Vec2(other.X, other.Y);
         }

@@ -22,6 +22,8 @@ namespace Moonwalk.Levels
         public bool levelWon;
         public bool partCollected;
 
+        protected virtual string mapFile { get { return "Maps/level2.xml"; } }
+
         public override void initialize()
         {
             // Resets the global entity collections so that entities from the previous level do not
@@ -32,7 +34,7 @@ namespace Moonwalk.Levels
             Game.entsForRemoval = new List<Ent>();
             // The map must load before the camera and loadAssets run, because it creates the
             // Player, Ship and Part entities.
-            map = Game.fileSystem.loadMap("Maps/level2.xml");
+            map = Game.fileSystem.loadMap(mapFile);
             map.Load();
             Game.cameraController.setTarget(Game.Player);
             base.initialize();

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Moonwalk.Tests
+{
+    /// <summary>
+    /// Starts the real game once, as Program.Main does, and runs every step of it on one thread,
+    /// the thread that owns its window and GL context. Tests hand their work in through Run.
+    /// </summary>
+    public class GameFixture : IDisposable
+    {
+        private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        private readonly Thread thread;
+        public Game Game;
+
+        public GameFixture()
+        {
+            thread = new Thread(() =>
+            {
+                foreach (Action a in work.GetConsumingEnumerable())
+                    a();
+            });
+            thread.Start();
+            Run(() =>
+            {
+                Game = new Game();
+                Program.game = Game;
+                Game.RunOneFrame();
+            });
+        }
+
+        /// <summary>Runs the action on the game's thread and waits for it.</summary>
+        public void Run(Action action)
+        {
+            Exception failure = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                work.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception e) { failure = e; }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            if (failure != null)
+                throw new Exception("On the game thread: " + failure.Message, failure);
+        }
+
+        /// <summary>Runs whole frames of the game loop (Update and Draw).</summary>
+        public void Frames(int count)
+        {
+            Run(() =>
+            {
+                for (int i = 0; i < count; i++)
+                    Game.RunOneFrame();
+            });
+        }
+
+        public void Dispose()
+        {
+            Run(() => Game.Dispose());
+            work.CompleteAdding();
+            thread.Join();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
