@@ -257,7 +257,7 @@ namespace Moonwalk
 
         private void saveButton_Click(object sender, EventArgs e)
         {
-            fileSystem.SaveMap(currentMap, saveBox.Text);
+            fileSystem.SaveMap(new Map(true, new Vector2(float.Parse(worldSizeXbox.Text), float.Parse(worldSizeYbox.Text)), new FRect(0, 0, 0, 0)), saveBox.Text);
         }
 
         /// <summary>

@@ -159,7 +159,7 @@ namespace Moonwalk
         private void defaults_MousePress(object sender, MouseEventArgs e)
         {
             // Defaults only fill the controls; nothing is saved until APPLY is pressed.
-            toSave = Game.fileSystem.loadConfiguration(".\\Config\\defaultConfig.xml");
+            toSave = Game.fileSystem.loadConfiguration(System.IO.Path.Combine(".", "Config", "defaultConfig.xml"));
             applySettingsToOptionsWindow();
         }
 

@@ -46,9 +46,9 @@ namespace Moonwalk.Info
         /// <returns></returns>
         public static Vector2 transformToScreen(Vector2 other)
         {
-            Vector2 temp = Vector2.Transform(other, Game.transform);
-            // Camera transform is applied first, then the result is scaled.
-            return worldToScreen(temp);
+            // Scaled to screen units first, since the camera transform works in those; the
+            // reverse of invertScreenTransform.
+            return Vector2.Transform(worldToScreen(other), Game.transform);
         }
 
         /// <summary>

@@ -16,6 +16,9 @@ namespace Moonwalk.Tests
         private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         private readonly Thread thread;
         public Game Game;
+        /// <summary>The state and level the game is in after its first frame.</summary>
+        public State FirstState;
+        public string FirstLevel;
 
         public GameFixture()
         {
@@ -30,6 +33,20 @@ namespace Moonwalk.Tests
                 Game = new Game();
                 Program.game = Game;
                 Game.RunOneFrame();
+                FirstState = Game.gameStates.CurrentState;
+                FirstLevel = Levels.Level.currentLevel.GetType().Name;
+            });
+        }
+
+        /// <summary>Puts the game into its running state, as the menu's New Game does.</summary>
+        public void EnterRunning()
+        {
+            Run(() =>
+            {
+                foreach (State s in Game.gameStates.TransitionTable.Keys)
+                    if (s is RunningState)
+                        Game.gameStates.CurrentState = s;
+                Game.gameStates.CurrentState.enter(null);
             });
         }
 
@@ -58,6 +75,20 @@ namespace Moonwalk.Tests
             {
                 for (int i = 0; i < count; i++)
                     Game.RunOneFrame();
+                FirstState = Game.gameStates.CurrentState;
+                FirstLevel = Levels.Level.currentLevel.GetType().Name;
+            });
+        }
+
+        /// <summary>Puts the game into its running state, as the menu's New Game does.</summary>
+        public void EnterRunning()
+        {
+            Run(() =>
+            {
+                foreach (State s in Game.gameStates.TransitionTable.Keys)
+                    if (s is RunningState)
+                        Game.gameStates.CurrentState = s;
+                Game.gameStates.CurrentState.enter(null);
             });
         }
 
