@@ -12,11 +12,15 @@ namespace Moonwalk
         public Vector2 Position;
         public float Rotation;
         public Vector2 Zoom = Vector2.One;
-        private Rectangle view;
+        private Microsoft.Xna.Framework.Game game;
+        private Rectangle? view;
 
+        /// <summary>
+        /// Views the game's whole viewport, whatever size the back buffer takes later.
+        /// </summary>
         public XNA2dCamera(Microsoft.Xna.Framework.Game game)
-            : this(0, 0, game.GraphicsDevice.Viewport.Width, game.GraphicsDevice.Viewport.Height, game)
         {
+            this.game = game;
         }
 
         public XNA2dCamera(int x, int y, int width, int height, Microsoft.Xna.Framework.Game game)
@@ -26,6 +30,7 @@ namespace Moonwalk
 
         public Matrix ViewTransformationMatrix()
         {
+            Rectangle view = this.view ?? game.GraphicsDevice.Viewport.Bounds;
             return Matrix.CreateTranslation(-Position.X, -Position.Y, 0)
                 * Matrix.CreateRotationZ(Rotation)
                 * Matrix.CreateScale(Zoom.X, Zoom.Y, 1)

@@ -75,20 +75,6 @@ namespace Moonwalk.Tests
             {
                 for (int i = 0; i < count; i++)
                     Game.RunOneFrame();
-                FirstState = Game.gameStates.CurrentState;
-                FirstLevel = Levels.Level.currentLevel.GetType().Name;
-            });
-        }
-
-        /// <summary>Puts the game into its running state, as the menu's New Game does.</summary>
-        public void EnterRunning()
-        {
-            Run(() =>
-            {
-                foreach (State s in Game.gameStates.TransitionTable.Keys)
-                    if (s is RunningState)
-                        Game.gameStates.CurrentState = s;
-                Game.gameStates.CurrentState.enter(null);
             });
         }
 
