@@ -249,6 +249,8 @@ namespace Moonwalk
         {
             currentMap = fileSystem.loadMap(loadBox.Text);
             currentMap.Load();
+            // The load made a new physics world, so the sensor is rebuilt in it.
+            reinit();
 
             mouseEnt = new Ent();
             mouseEnt.addSystem(mouseSensor);
@@ -590,6 +592,7 @@ namespace Moonwalk
             {
                 Map map = Game.fileSystem.loadMapFromSource(System.Windows.Forms.Clipboard.GetText());
                 map.Load();
+                reinit();
                 mouseEnt = new Ent();
                 Game.addEnt(mouseEnt);
                 mouseEnt.addSystem(mouseSensor);
