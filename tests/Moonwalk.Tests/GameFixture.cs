@@ -78,6 +78,20 @@ namespace Moonwalk.Tests
             });
         }
 
+        /// <summary>
+        /// Loads level n (1 is Level1, 7 Credits) the way the game moves on, and runs it.
+        /// </summary>
+        public void Play(int n)
+        {
+            Run(() =>
+            {
+                Levels.Level.restartGame();
+                for (int i = 1; i < n; i++)
+                    Levels.Level.nextLevel();
+            });
+            EnterRunning();
+        }
+
         public void Dispose()
         {
             Run(() => Game.Dispose());
