@@ -1,0 +1,205 @@
+using System.Collections.Generic;
+using System.Linq;
+using Box2DX.Dynamics;
+using Microsoft.Xna.Framework;
+using Moonwalk.Levels;
+using Xunit;
+
+namespace Moonwalk.Tests
+{
+    /// <summary>
+    /// The jobs of a running level, driven through the systems the keys would reach.
+    /// </summary>
+    [Collection("Game")]
+    public class PlayTests
+    {
+        private readonly GameFixture f;
+
+        public PlayTests(GameFixture f)
+        {
+            this.f = f;
+        }
+
+        private static Ent with(string system)
+        {
+            return Game.Ents.Values.First(e => e.hasSystem(system) && !e.isPlayer);
+        }
+
+        private static List<Body> touching(Ent e)
+        {
+            return new List<Body> { e.getBody().getBody() };
+        }
+
+        [Fact]
+        public void OnLevel3ThePartIsCarriedThrownAndCarriedToTheShip()
+        {
+            f.Play(3);
+            f.Frames(30);
+            Ent part = null;
+            PlayerInteract hands = null;
+            f.Run(() =>
+            {
+                part = with("Liftable");
+                hands = (PlayerInteract)Game.Player.getSystem("PlayerInteract");
+                hands.interact(touching(part));
+                Assert.Same(part, hands.getHeldItem());
+            });
+            f.Frames(10);
+            f.Run(() =>
+            {
+                // It rides above the player, on the side away from the planet.
+                Vector2 planet = Game.closestPlanetTo(Game.Player).getBody().lastPosition;
+                Assert.True((part.getBody().lastPosition - planet).Length() > (Game.Player.getBody().lastPosition - planet).Length());
+                hands.interact(new List<Body>());
+                Assert.Null(hands.getHeldItem());
+            });
+            f.Frames(10);
+            f.Run(() =>
+            {
+                Assert.True(part.getBody().lastVelocity.Length() > 0.1f);
+                hands.interact(touching(part));
+                Game.Player.getBody().setPosition(((Level3)Level.currentLevel).theShip.getBody().lastPosition);
+            });
+            f.Frames(5);
+            f.Run(() => Assert.IsType<Level4>(Level.currentLevel));
+        }
+
+        [Fact]
+        public void TalkingOpensTheNpcsDialogWhichInteractionAdvancesToItsEnd()
+        {
+            f.Play(1);
+            f.Frames(5);
+            f.Run(() =>
+            {
+                Ent npc = with("Talkable");
+                Talkable talk = (Talkable)npc.getSystem("Talkable");
+                PlayerInteract hands = (PlayerInteract)Game.Player.getSystem("PlayerInteract");
+                hands.interact(touching(npc));
+                Assert.NotNull(talk.currentDialogTextDisplay());
+                Assert.False(talk.isComplete());
+                for (int i = 0; i < talk.texts.Count; i++)
+                    hands.interact(new List<Body>());
+                Assert.True(talk.isComplete());
+            });
+        }
+
+        [Fact]
+        public void AnEnemyChasesAndHurtsThePlayerAndADeadPlayerReloadsTheLevel()
+        {
+            f.Play(2);
+            Level before = null;
+            Health health = null;
+            f.Run(() =>
+            {
+                before = Level.currentLevel;
+                health = (Health)Game.Player.getSystem("Health");
+                Ent enemy = with("Enemy");
+                Vector2 planet = Game.closestPlanetTo(Game.Player).getBody().lastPosition;
+                Vector2 up = Vector2.Normalize(Game.Player.getBody().lastPosition - planet);
+                enemy.getBody().setPosition(Game.Player.getBody().lastPosition + new Vector2(-up.Y, up.X) * 2);
+            });
+            for (int i = 0; i < 60 && health.currentHealth >= health.maxHealth; i++)
+                f.Frames(10);
+            f.Run(() =>
+            {
+                Assert.True(health.currentHealth < health.maxHealth);
+                health.currentHealth = 0;
+            });
+            f.Frames(90);
+            f.Run(() =>
+            {
+                Assert.NotSame(before, Level.currentLevel);
+                Assert.IsType<Level2>(Level.currentLevel);
+            });
+        }
+
+        [Fact]
+        public void DriftingOutOfSignalRangeReloadsTheLevel()
+        {
+            f.Play(1);
+            Level before = null;
+            f.Run(() =>
+            {
+                before = Level.currentLevel;
+                Ent planet = Game.closestPlanetTo(Game.Player);
+                Game.Player.getBody().setPosition(planet.getBody().lastPosition + new Vector2(0, planet.getBody().getRadius() + 40));
+            });
+            f.Frames(3);
+            f.Run(() =>
+            {
+                Assert.NotSame(before, Level.currentLevel);
+                Assert.IsType<Level1>(Level.currentLevel);
+            });
+        }
+
+        [Fact]
+        public void BulletsHurtAnEnemyUntilItDiesAndReleasesWhatItCarries()
+        {
+            f.Play(2);
+            Ent enemy = null;
+            Health health = null;
+            Weapon weapon = null;
+            List<Ent> carried = null;
+            bool hurt = false;
+            f.Run(() =>
+            {
+                enemy = with("Enemy");
+                health = (Health)enemy.getSystem("Health");
+                carried = ((EntReleaser)enemy.getSystem("EntReleaser")).aggregates.Select(a => a.ent).ToList();
+                weapon = (Weapon)Game.Player.getSystem("Weapon");
+                weapon.target(enemy);
+                // The enemy hits back; the player is kept alive for the length of the fight.
+                ((Health)Game.Player.getSystem("Health")).currentHealth = 1e6f;
+            });
+            float start = health.currentHealth;
+            for (int i = 0; i < 400 && !Game.deadEnts.Contains(enemy.ID); i++)
+            {
+                f.Run(() =>
+                {
+                    // Held beside the player, so every shot can land.
+                    Vector2 planet = Game.closestPlanetTo(Game.Player).getBody().lastPosition;
+                    Vector2 up = Vector2.Normalize(Game.Player.getBody().lastPosition - planet);
+                    enemy.getBody().setPosition(Game.Player.getBody().lastPosition + new Vector2(-up.Y, up.X) * 3);
+                    weapon.shoot();
+                    hurt |= health.currentHealth < start;
+                });
+                f.Frames(1);
+            }
+            f.Frames(2);
+            f.Run(() =>
+            {
+                Assert.True(hurt);
+                Assert.Contains(enemy.ID, Game.deadEnts);
+                Assert.DoesNotContain(enemy, Game.Ents.Values);
+                Assert.NotEmpty(carried);
+                Assert.All(carried, e => Assert.Contains(e, Game.Ents.Values));
+            });
+        }
+
+        [Fact]
+        public void KillingTheSunBossWinsAndLeadsToTheCreditsWhereTheNamesOrbit()
+        {
+            f.Play(6);
+            f.Run(() => ((SunBoss)Level.currentLevel).boss.die());
+            f.Frames(5);
+            f.Run(() => Assert.True(((SunBoss)Level.currentLevel).levelWon));
+            f.Frames(620);
+            Ent name = null;
+            Vector2 start = Vector2.Zero;
+            f.Run(() =>
+            {
+                Assert.IsType<Credits>(Level.currentLevel);
+                name = Game.Ents.Values.First(e => e.hasSystem("KeplerOrbit") && e.hasSystem("HelpOverlay"));
+                start = name.getBody().lastPosition;
+            });
+            f.Frames(60);
+            f.Run(() =>
+            {
+                // Each name circles the origin at a radius of 7 to 9.
+                Vector2 now = name.getBody().lastPosition;
+                Assert.NotEqual(start, now);
+                Assert.InRange(now.Length(), 6.5f, 9.5f);
+            });
+        }
+    }
+}
