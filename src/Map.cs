@@ -89,11 +89,12 @@ namespace Moonwalk
 
         public void Load()
         {
-            // Each ent runs die first so its bodies are removed from the old physics manager
-            // before that manager is dropped.
+            // Each ent's body is removed from the old physics manager before that manager is
+            // dropped. The ents are not killed: a dying player would be mourned and the level
+            // reloaded over the new map, and dying ents would release others into it.
             foreach (Ent e in Game.Ents.Values)
             {
-                e.die();
+                Game.physics.remove(e.getBody());
             }
             Game.Ents.Clear();
             Game.Planets.Clear();
