@@ -195,10 +195,10 @@ namespace Moonwalk.Tests
             f.Frames(60);
             f.Run(() =>
             {
-                // Each name circles the origin at a radius of 7 to 9.
+                // The name goes round the origin: it moves along its orbit, not away from it.
                 Vector2 now = name.getBody().lastPosition;
-                Assert.NotEqual(start, now);
-                Assert.InRange(now.Length(), 6.5f, 9.5f);
+                Assert.True((now - start).Length() > 0.1f);
+                Assert.True(System.Math.Abs(now.Length() - start.Length()) < 0.25f * (now - start).Length());
             });
         }
     }
