@@ -27,11 +27,6 @@ namespace Moonwalk
         {
         }
 
-        public override void Update(GameTime gameTime)
-        {
-            base.Update(gameTime);
-        }
-
         public override void Draw(GameTime gameTime)
         {
             PresentationParameters pp = GraphicsDevice.PresentationParameters;
