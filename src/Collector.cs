@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using System.Xml.Serialization;
 using Box2DX.Dynamics;
