@@ -25,6 +25,16 @@ namespace Moonwalk.Tests
             return Game.Ents.Values.First(e => e.hasSystem(system) && !e.isPlayer);
         }
 
+        /// <summary>
+        /// A point the given distance from the player along the planet's surface.
+        /// </summary>
+        private static Vector2 besideThePlayer(float distance)
+        {
+            Vector2 planet = Game.closestPlanetTo(Game.Player).getBody().lastPosition;
+            Vector2 up = Vector2.Normalize(Game.Player.getBody().lastPosition - planet);
+            return Game.Player.getBody().lastPosition + new Vector2(-up.Y, up.X) * distance;
+        }
+
         private static List<Body> touching(Ent e)
         {
             return new List<Body> { e.getBody().getBody() };
@@ -94,9 +104,7 @@ namespace Moonwalk.Tests
                 before = Level.currentLevel;
                 health = (Health)Game.Player.getSystem("Health");
                 Ent enemy = with("Enemy");
-                Vector2 planet = Game.closestPlanetTo(Game.Player).getBody().lastPosition;
-                Vector2 up = Vector2.Normalize(Game.Player.getBody().lastPosition - planet);
-                enemy.getBody().setPosition(Game.Player.getBody().lastPosition + new Vector2(-up.Y, up.X) * 2);
+                enemy.getBody().setPosition(besideThePlayer(2));
             });
             for (int i = 0; i < 60 && health.currentHealth >= health.maxHealth; i++)
                 f.Frames(10);
@@ -157,9 +165,7 @@ namespace Moonwalk.Tests
                 f.Run(() =>
                 {
                     // Held beside the player, so every shot can land.
-                    Vector2 planet = Game.closestPlanetTo(Game.Player).getBody().lastPosition;
-                    Vector2 up = Vector2.Normalize(Game.Player.getBody().lastPosition - planet);
-                    enemy.getBody().setPosition(Game.Player.getBody().lastPosition + new Vector2(-up.Y, up.X) * 3);
+                    enemy.getBody().setPosition(besideThePlayer(3));
                     weapon.shoot();
                     hurt |= health.currentHealth < start;
                 });
