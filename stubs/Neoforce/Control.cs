@@ -8,16 +8,7 @@ namespace TomShane.Neoforce.Controls
 {
     public class EventArgs : System.EventArgs { }
 
-    public enum MouseButton { Left, Right }
-
-    public class MouseEventArgs : EventArgs
-    {
-        public MouseEventArgs(Point position, MouseButton button) { Position = position; Button = button; }
-
-        /// <summary>The mouse position in screen coordinates.</summary>
-        public Point Position { get; private set; }
-        public MouseButton Button { get; private set; }
-    }
+    public class MouseEventArgs : EventArgs { }
 
     public class WindowClosedEventArgs : EventArgs { }
 
@@ -31,10 +22,9 @@ namespace TomShane.Neoforce.Controls
         public Component(Manager manager) { Manager = manager; }
 
         public Manager Manager { get; set; }
-        public bool Initialized { get; private set; }
 
         /// <summary>Called by the game once a control is set up.</summary>
-        public virtual void Init() { Initialized = true; }
+        public virtual void Init() { }
     }
 
     /// <summary>

@@ -345,7 +345,6 @@ namespace TomShane.Neoforce.Controls
 
         public int ItemIndex
         {
-            get { return itemIndex; }
             set
             {
                 itemIndex = value >= 0 && value < Items.Count ? value : -1;
@@ -426,13 +425,11 @@ namespace TomShane.Neoforce.Controls
 
         public SpinBox(Manager manager, SpinBoxMode mode) : base(manager)
         {
-            Mode = mode;
             Maximum = 100;
             Step = 0.1f;
             Text = "0";
         }
 
-        public SpinBoxMode Mode { get; set; }
         public float Minimum { get; set; }
         public float Maximum { get; set; }
         public float Step { get; set; }
@@ -475,7 +472,6 @@ namespace TomShane.Neoforce.Controls
     /// <summary>One entry of a ContextMenu.</summary>
     public class MenuItem
     {
-        public MenuItem() : this("") { }
         public MenuItem(string text) { Text = text ?? ""; Enabled = true; }
 
         public string Text { get; set; }

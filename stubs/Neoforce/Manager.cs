@@ -240,7 +240,7 @@ namespace TomShane.Neoforce.Controls
             while (focusTarget != null && !focusTarget.CanFocus) focusTarget = focusTarget.Parent;
             SetFocus(focusTarget);
 
-            MouseEventArgs args = new MouseEventArgs(p, MouseButton.Left);
+            MouseEventArgs args = new MouseEventArgs();
             hit.OnPress(new Point(p.X - hit.AbsLeft, p.Y - hit.AbsTop));
             hit.RaiseMouseDown(args);
             hit.RaiseMousePress(args);

@@ -72,19 +72,5 @@ namespace ProjectMercury
                 emitter.Initialise();
             }
         }
-
-        /// <summary>Number of live particles over all emitters.</summary>
-        public int ActiveParticlesCount
-        {
-            get
-            {
-                int count = 0;
-                foreach (Emitter emitter in this)
-                {
-                    count += emitter.ActiveParticlesCount;
-                }
-                return count;
-            }
-        }
     }
 }

@@ -35,7 +35,7 @@ namespace ProjectMercury
         /// attributes (all optional): Name, Budget, Term, ReleaseQuantity, ReleaseSpeed,
         /// ReleaseSpeedVariation, ReleaseImpulse ("x y"), ReleaseColour ("r g b" 0-255),
         /// ReleaseOpacity, ReleaseScale, ReleaseScaleVariation, ParticleTexture (asset name),
-        /// BlendMode (Alpha or Additive). An Emitter may hold a &lt;Modifiers&gt; element with
+        /// BlendMode (Alpha). An Emitter may hold a &lt;Modifiers&gt; element with
         /// &lt;OpacityFadeModifier InitialOpacity=".." UltimateOpacity=".."/&gt; children.
         /// Unknown elements or attributes are errors. Numbers use '.' as decimal point.
         /// </summary>

@@ -106,7 +106,7 @@ namespace Moonwalk.Tests
                 f.Run(() => walker.walkRight());
                 f.Frames(1);
             }
-            f.Run(() => Assert.True(walker.dust.getEffect().ActiveParticlesCount > 0));
+            f.Run(() => Assert.True(walker.dust.getEffect().Sum(emitter => emitter.ActiveParticlesCount) > 0));
         }
     }
 }

@@ -12,8 +12,7 @@ namespace ProjectMercury.Emitters
     /// <summary>How the renderer blends an emitter's particles.</summary>
     public enum EmitterBlendMode
     {
-        Alpha,
-        Additive
+        Alpha
     }
 
     /// <summary>One live particle. Positions and velocities are in the caller's units (the game

@@ -46,9 +46,7 @@ namespace ProjectMercury.Renderers
                 SpriteBatch batch = GetSpriteBatch();
                 Texture2D texture = emitter.ParticleTexture;
                 Vector2 origin = new Vector2(texture.Width / 2f, texture.Height / 2f);
-                BlendState blend = emitter.BlendMode == EmitterBlendMode.Additive ? BlendState.Additive : BlendState.AlphaBlend;
-
-                batch.Begin(SpriteSortMode.Deferred, blend, null, null, null, null, transform);
+                batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, transform);
                 foreach (Particle p in emitter.Particles)
                 {
                     // SpriteBatch colours are premultiplied, so scale all channels by the opacity.
