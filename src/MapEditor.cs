@@ -249,8 +249,10 @@ namespace Moonwalk
         {
             currentMap = fileSystem.loadMap(loadBox.Text);
             currentMap.Load();
-            // The load made a new physics world, so the sensor is rebuilt in it.
+            // The load made a new physics world, so the sensor is rebuilt in it, and a new Input,
+            // which stays disabled while the editor is open.
             reinit();
+            Game.input.disabled = true;
 
             mouseEnt = new Ent();
             mouseEnt.addSystem(mouseSensor);
@@ -593,6 +595,7 @@ namespace Moonwalk
                 Map map = Game.fileSystem.loadMapFromSource(System.Windows.Forms.Clipboard.GetText());
                 map.Load();
                 reinit();
+                Game.input.disabled = true;
                 mouseEnt = new Ent();
                 Game.addEnt(mouseEnt);
                 mouseEnt.addSystem(mouseSensor);
