@@ -37,6 +37,8 @@ namespace Moonwalk
             GameInfo.MUSICVOLUME = MusicVolume;
             GameInfo.VOICEVOLUME = VoiceVolume;
             GameInfo.fullscreen = fullscreen;
+            // Game.Draw draws the bloom while BLOOM_ACTIVE is set, and the B key flips it.
+            GameInfo.BLOOM_ACTIVE = bloomOn;
             // Bloom and background may not exist yet; if so, their flags are not applied.
             if (Game.bloom != null)
             {

@@ -109,6 +109,9 @@ namespace Moonwalk
                 Game.addEnt(e.makeEnt(e.spawnLocation));
             }
             scrollingBackground.loadAssets();
+            // The Background option holds for every map's background, not only the one shown
+            // when it was set.
+            scrollingBackground.enabled = Game.config.scrollingBackgroundOn;
             Game.scrollingBackground = scrollingBackground;
 
             // Input is reset so no key state carries over from the previous level.
