@@ -1,4 +1,9 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Moonwalk.Info;
 using Xunit;
 
@@ -75,6 +80,102 @@ namespace Moonwalk.Tests
                     Game.cameraController.currentZoom = zoom;
                 }
             });
+        }
+
+        [Fact]
+        public void HoldingTabZoomsOutShowingTheHelpAndTheOrbitsAndLettingGoZoomsBackIn()
+        {
+            f.Play(1);
+            f.Frames(120);
+            float zoom = 0;
+            List<HelpOverlay> help = null;
+            f.Run(() =>
+            {
+                zoom = Game.cameraController.currentZoom;
+                help = Game.Ents.Values.Where(e => e.hasSystem("HelpOverlay"))
+                    .Select(e => (HelpOverlay)e.getSystem("HelpOverlay")).Where(h => h.rendersOnlyWhenZoomed).ToList();
+            });
+            Assert.NotEmpty(help);
+            Assert.All(help, h => Assert.False(h.active));
+            f.Hold(Keys.Tab, true);
+            f.Frames(300);
+            f.Run(() => Assert.InRange(Game.cameraController.currentZoom, 0.09f, 0.11f));
+            Assert.All(help, h => Assert.True(h.active));
+            f.Hold(Keys.Tab, false);
+            f.Frames(300);
+            f.Run(() => Assert.InRange(Game.cameraController.currentZoom, zoom - 0.05f, zoom + 0.05f));
+            Assert.All(help, h => Assert.False(h.active));
+
+            // Level 2's moon shows its orbit while zoomed out.
+            f.Play(2);
+            KeplerOrbit orbit = null;
+            f.Run(() => orbit = (KeplerOrbit)Game.Ents.Values.First(e => e.hasSystem("KeplerOrbit")).getSystem("KeplerOrbit"));
+            f.Hold(Keys.Tab, true);
+            f.Frames(1);
+            Assert.True(orbit.renderingActive);
+            f.Hold(Keys.Tab, false);
+            f.Frames(1);
+            Assert.False(orbit.renderingActive);
+        }
+
+        /// <summary>Draws the background alone and tells whether it left any colour.</summary>
+        private static bool backgroundDrawn()
+        {
+            GraphicsDevice device = Game.spriteBatch.GraphicsDevice;
+            using (RenderTarget2D target = new RenderTarget2D(device, GameInfo.SCREENX, GameInfo.SCREENY))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+                Game.scrollingBackground.render(new GameTime());
+                device.SetRenderTarget(null);
+                Color[] pixels = new Color[GameInfo.SCREENX * GameInfo.SCREENY];
+                target.GetData(pixels);
+                return pixels.Any(p => p != Color.Black);
+            }
+        }
+
+        [Fact]
+        public void TheBackgroundLayersFollowTheCameraByTheirZoomAndTheBackgroundOptionHidesThem()
+        {
+            f.Play(1);
+            f.Run(() =>
+            {
+                ScrollingBackground background = Game.scrollingBackground;
+                XNA2dCamera layer = ((List<XNA2dCamera>)typeof(ScrollingBackground)
+                    .GetField("cameras", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(background))[0];
+                Game.camera.Zoom = Vector2.One;
+                Game.camera.Rotation = 0.5f;
+                Game.camera.Position = Vector2.Zero;
+                background.update(null);
+                Vector2 before = Vector2.Transform(Vector2.Zero, layer.ViewTransformationMatrix());
+                Game.camera.Position = new Vector2(100, 0);
+                background.update(null);
+                Vector2 after = Vector2.Transform(Vector2.Zero, layer.ViewTransformationMatrix());
+                // The world moves 100 pixels on screen; the layer moves by its zoom factor of that.
+                Assert.Equal(100 * background.Zooms[0], (after - before).Length(), 2);
+                Assert.Equal(0.5f, layer.Rotation);
+                Assert.True(backgroundDrawn());
+            });
+
+            Configuration original = Game.config;
+            try
+            {
+                f.Run(() =>
+                {
+                    Game.config = Game.fileSystem.loadConfiguration("C:\\Moonwalk\\currentconfig.xml");
+                    Game.config.scrollingBackgroundOn = false;
+                });
+                f.Play(1);
+                f.Run(() => Assert.False(backgroundDrawn()));
+            }
+            finally
+            {
+                f.Run(() =>
+                {
+                    original.Init();
+                    Game.config = original;
+                });
+            }
         }
     }
 }

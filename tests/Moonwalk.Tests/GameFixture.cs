@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -90,6 +93,38 @@ namespace Moonwalk.Tests
                     Levels.Level.nextLevel();
             });
             EnterRunning();
+        }
+
+        /// <summary>
+        /// Holds a key down or lets it go in the list of held keys that SDL's key events fill and
+        /// Keyboard.GetState reads.
+        /// </summary>
+        public void Hold(Keys key, bool down)
+        {
+            Run(() =>
+            {
+                List<Keys> held = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                if (down)
+                    held.Add(key);
+                else
+                    held.Remove(key);
+            });
+        }
+
+        /// <summary>The window the options last popped up, or null.</summary>
+        public static TomShane.Neoforce.Controls.Window OptionsWindow()
+        {
+            return (TomShane.Neoforce.Controls.Window)typeof(Options)
+                .GetField("optionsWindow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.options);
+        }
+
+        /// <summary>Holds a key for a frame, then lets it go for a frame.</summary>
+        public void Tap(Keys key)
+        {
+            Hold(key, true);
+            Frames(1);
+            Hold(key, false);
+            Frames(1);
         }
 
         public void Dispose()

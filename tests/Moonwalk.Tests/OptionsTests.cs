@@ -52,8 +52,9 @@ namespace Moonwalk.Tests
                     Assert.Equal(!original.bloomOn, saved.bloomOn);
                     Assert.Equal(0.3f, saved.SFXVolume);
                     Assert.Equal(new Vector2(800, 600), saved.screenSize);
-                    // Volumes apply at once; the screen size waits for a restart.
+                    // Volumes and bloom apply at once; the screen size waits for a restart.
                     Assert.Equal(0.3f, GameInfo.SFXVOLUME);
+                    Assert.Equal(!original.bloomOn, GameInfo.BLOOM_ACTIVE);
                     Assert.Equal(original.screenSize, Game.config.screenSize);
 
                     Field<Window>(o, "optionsWindow").Close();

@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Box2DX.Dynamics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Moonwalk.Info;
 using Moonwalk.Levels;
+using TomShane.Neoforce.Controls;
 using Xunit;
 
 namespace Moonwalk.Tests
@@ -180,6 +183,80 @@ namespace Moonwalk.Tests
                 Assert.NotEmpty(carried);
                 Assert.All(carried, e => Assert.Contains(e, Game.Ents.Values));
             });
+        }
+
+        [Fact]
+        public void TheTurretFiresAtAnEnemyInsideItsRadiusAndAtNoneOutsideIt()
+        {
+            f.Play(4);
+            Ent turret = null, enemy = null;
+            Vector2 along = Vector2.Zero;
+            f.Run(() =>
+            {
+                turret = with("WeaponController");
+                enemy = with("Enemy");
+                ((Health)Game.Player.getSystem("Health")).currentHealth = 1e6f;
+                Vector2 up = Vector2.Normalize(turret.getBody().lastPosition - Game.closestPlanetTo(turret).getBody().lastPosition);
+                along = new Vector2(-up.Y, up.X);
+            });
+            float radius = ((WeaponController)turret.getSystem("WeaponController")).targetingRadius;
+            // Held at a distance from the turret for a second; returns the bullets fired meanwhile.
+            System.Func<float, List<Ent>> holdEnemyAt = distance =>
+            {
+                HashSet<int> before = new HashSet<int>(Game.Ents.Keys);
+                List<Ent> fired = new List<Ent>();
+                for (int i = 0; i < 60; i++)
+                {
+                    f.Run(() =>
+                    {
+                        enemy.getBody().setPosition(turret.getBody().lastPosition + along * distance);
+                        fired.AddRange(Game.Ents.Values.Where(e => e.name == "Bullet" && !before.Contains(e.ID) && !fired.Contains(e)));
+                    });
+                    f.Frames(1);
+                }
+                return fired;
+            };
+
+            List<Ent> inside = holdEnemyAt(radius * 0.5f);
+            Assert.NotEmpty(inside);
+            Assert.All(inside, b => Assert.True(Vector2.Dot(Vector2.Normalize(b.getBody().lastVelocity), along) > 0.9f));
+            Assert.Empty(holdEnemyAt(radius * 2));
+        }
+
+        [Fact]
+        public void TheGameKeysMoveOnReloadSwitchBloomOpenTheOptionsAndLeaveForTheMenu()
+        {
+            f.Play(1);
+            Level level2 = null;
+            f.Tap(Keys.Z);
+            f.Run(() => level2 = Level.currentLevel);
+            Assert.IsType<Level2>(level2);
+            f.Tap(Keys.R);
+            f.Run(() =>
+            {
+                Assert.IsType<Level2>(Level.currentLevel);
+                Assert.NotSame(level2, Level.currentLevel);
+            });
+
+            bool bloom = GameInfo.BLOOM_ACTIVE;
+            f.Tap(Keys.B);
+            Assert.NotEqual(bloom, GameInfo.BLOOM_ACTIVE);
+            f.Tap(Keys.B);
+            Assert.Equal(bloom, GameInfo.BLOOM_ACTIVE);
+
+            Window before = null;
+            f.Run(() => before = GameFixture.OptionsWindow());
+            f.Tap(Keys.O);
+            f.Run(() =>
+            {
+                Assert.True(Game.paused);
+                Assert.NotSame(before, GameFixture.OptionsWindow());
+                GameFixture.OptionsWindow().Close();
+            });
+
+            f.Tap(Keys.Escape);
+            f.Run(() => Assert.IsType<MainMenuState>(Game.gameStates.CurrentState));
+            f.EnterRunning();
         }
 
         [Fact]
