@@ -162,7 +162,7 @@ namespace Moonwalk.Tests
             {
                 f.Run(() =>
                 {
-                    Game.config = Game.fileSystem.loadConfiguration("C:\\Moonwalk\\currentconfig.xml");
+                    Game.config = Game.fileSystem.loadConfiguration(GameFixture.CurrentConfig);
                     Game.config.scrollingBackgroundOn = false;
                 });
                 f.Play(1);

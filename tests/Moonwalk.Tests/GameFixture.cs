@@ -16,6 +16,8 @@ namespace Moonwalk.Tests
     /// </summary>
     public class GameFixture : IDisposable
     {
+        /// <summary>The configuration file the game reads at its start and APPLY writes.</summary>
+        public const string CurrentConfig = "C:\\Moonwalk\\currentconfig.xml";
         private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         private readonly Thread thread;
         public Game Game;

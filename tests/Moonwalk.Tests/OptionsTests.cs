@@ -13,7 +13,6 @@ namespace Moonwalk.Tests
     [Collection("Game")]
     public class OptionsTests
     {
-        private const string CurrentConfig = "C:\\Moonwalk\\currentconfig.xml";
         private readonly GameFixture f;
 
         public OptionsTests(GameFixture f)
@@ -48,7 +47,7 @@ namespace Moonwalk.Tests
                     Field<ComboBox>(o, "resolutions").Text = "800 x 600";
                     Press(o, "applyChanges_MousePress");
 
-                    Configuration saved = Game.fileSystem.loadConfiguration(CurrentConfig);
+                    Configuration saved = Game.fileSystem.loadConfiguration(GameFixture.CurrentConfig);
                     Assert.Equal(!original.bloomOn, saved.bloomOn);
                     Assert.Equal(0.3f, saved.SFXVolume);
                     Assert.Equal(new Vector2(800, 600), saved.screenSize);
@@ -57,12 +56,12 @@ namespace Moonwalk.Tests
                     Assert.Equal(!original.bloomOn, GameInfo.BLOOM_ACTIVE);
                     Assert.Equal(original.screenSize, Game.config.screenSize);
 
-                    Field<Window>(o, "optionsWindow").Close();
+                    GameFixture.OptionsWindow().Close();
                     Assert.False(Game.paused);
                 }
                 finally
                 {
-                    Game.fileSystem.SaveConfiguration(original, CurrentConfig);
+                    Game.fileSystem.SaveConfiguration(original, GameFixture.CurrentConfig);
                     original.Init();
                     Game.config = original;
                 }
@@ -74,7 +73,7 @@ namespace Moonwalk.Tests
         {
             f.Run(() =>
             {
-                string before = File.ReadAllText(CurrentConfig);
+                string before = File.ReadAllText(GameFixture.CurrentConfig);
                 Options o = Game.options;
                 o.popupOptions();
                 Field<SpinBox>(o, "SFXVolume").Text = "0.9";
@@ -87,8 +86,8 @@ namespace Moonwalk.Tests
                 Assert.Equal("0.5", Field<SpinBox>(o, "voiceVolume").Text);
                 Assert.False(Field<CheckBox>(o, "bloom").Checked);
                 Assert.True(Field<CheckBox>(o, "background").Checked);
-                Assert.Equal(before, File.ReadAllText(CurrentConfig));
-                Field<Window>(o, "optionsWindow").Close();
+                Assert.Equal(before, File.ReadAllText(GameFixture.CurrentConfig));
+                GameFixture.OptionsWindow().Close();
             });
         }
     }

@@ -12,7 +12,6 @@ namespace Moonwalk.Tests
     [Collection("Game")]
     public class StartupTests
     {
-        private const string CurrentConfig = "C:\\Moonwalk\\currentconfig.xml";
         private const string DefaultConfig = "C:\\Moonwalk\\defaultconfig.xml";
         private readonly GameFixture f;
 
@@ -33,13 +32,13 @@ namespace Moonwalk.Tests
         {
             f.Run(() =>
             {
-                string current = File.ReadAllText(CurrentConfig);
+                string current = File.ReadAllText(GameFixture.CurrentConfig);
                 string defaults = File.Exists(DefaultConfig) ? File.ReadAllText(DefaultConfig) : null;
                 try
                 {
-                    File.Delete(CurrentConfig);
+                    File.Delete(GameFixture.CurrentConfig);
                     File.Delete(DefaultConfig);
-                    Configuration loaded = Game.fileSystem.loadConfiguration(CurrentConfig);
+                    Configuration loaded = Game.fileSystem.loadConfiguration(GameFixture.CurrentConfig);
 
                     Assert.True(File.Exists(DefaultConfig));
                     Configuration written = Game.fileSystem.loadConfiguration(DefaultConfig);
@@ -56,7 +55,7 @@ namespace Moonwalk.Tests
                 }
                 finally
                 {
-                    File.WriteAllText(CurrentConfig, current);
+                    File.WriteAllText(GameFixture.CurrentConfig, current);
                     if (defaults != null)
                         File.WriteAllText(DefaultConfig, defaults);
                 }
@@ -87,9 +86,7 @@ namespace Moonwalk.Tests
             for (; at != button; at = (at + 1) % 4)
                 f.Tap(Keys.Down);
             f.Run(() => Assert.Equal(button, selected(menu)));
-            f.Hold(Keys.Enter, true);
-            f.Frames(1);
-            f.Hold(Keys.Enter, false);
+            f.Tap(Keys.Enter);
         }
 
         [Fact]
@@ -141,7 +138,6 @@ namespace Moonwalk.Tests
             try
             {
                 select(menu, 2);
-                f.Frames(1);
                 Assert.True(exiting);
             }
             finally
