@@ -127,9 +127,9 @@ namespace Moonwalk
                 Vector2 sideDir = playerSideDir;
                 Vector2 normalizedDir = myDir;
                 normalizedDir.Normalize();
-                // When the player lies toward the planet relative to the boss, the outward part of
-                // the punt is turned inward.
-                if (Vector2.Dot(playerDir - myDir, myDir) < -.2)
+                // When the player lies toward the planet relative to the boss (compared as unit
+                // directions from the planet), the outward part of the punt is turned inward.
+                if (Vector2.Dot(playerDir - normalizedDir, normalizedDir) < -.2)
                 {
                     normalizedDir *= -1;
                 }

@@ -45,17 +45,17 @@ namespace Moonwalk
         }
 
         /// <summary>
-        /// For the player, goalManager.die runs once per system.
+        /// For the player, goalManager.die runs once, after every system has died.
         /// </summary>
         public void die()
         {
             foreach (string s in systems.Keys)
             {
                 systems[s].die();
-                if (isPlayer)
-                {
-                    Game.goalManager.die();
-                }
+            }
+            if (isPlayer)
+            {
+                Game.goalManager.die();
             }
             // The ID is recorded as dead before removal from the game.
             Game.deadEnts.Add(ID);

@@ -106,16 +106,11 @@ namespace Moonwalk
 				}
             }
 
-            // With a PhysBody the caller's position wins; otherwise spawnLocation is used. Without
-            // a PhysBody getBody() still runs, so the else branch relies on it returning
-            // something.
+            // With a PhysBody the caller's position wins; an ent without one has no position to
+            // set.
             if (e.hasSystem("PhysBody"))
             {
                 e.getBody().lastPosition = position;
-            }
-            else
-            {
-                e.getBody().lastPosition = spawnLocation;
             }
 
             // setParents runs again after loadAssets because loadAssets can create the Box2D body,

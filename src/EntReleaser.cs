@@ -120,12 +120,12 @@ namespace Moonwalk
       }
 
       /// <summary>
-      /// Nothing is released unless the parent has a PhysBody, even though its body is read first.
+      /// Nothing is released unless the parent has a PhysBody.
       /// </summary>
       public void releaseEnts() {
-         Vector2 parentPos = parent.getBody().lastPosition;
          if (parent.hasSystem("PhysBody"))
          {
+            Vector2 parentPos = parent.getBody().lastPosition;
             foreach (ReleaseVelHelper vPair in aggregates) {
                // The launch velocity is the parent's last velocity plus vel along angle; for
                // example, vel 2 at angle 0 adds (2, 0).

@@ -193,7 +193,7 @@ namespace Moonwalk
                     Ents.Add(e.ID, e);
                     // Only bodies that are pulled by gravity are registered with physics, and a
                     // body already registered is not added a second time.
-                    if(e.getBody() != null && e.getBody().pulledByGravity && !physics.getBodes().Contains(e.getBody())) {
+                    if(e.hasSystem("PhysBody") && e.getBody().pulledByGravity && !physics.getBodes().Contains(e.getBody())) {
                             physics.add(e.getBody());
                     }
                 }

@@ -135,12 +135,13 @@ namespace Moonwalk {
             // v = sqrt(G*M/r). With G = 10, M = 1 and r = 10, v = 1, so the returned speed is 67.
             float orbitSpeed = (float)System.Math.Sqrt((-gravitationalConstant * mass / radius));
             Vector2 orbitalDirection;
-            Vector3 otherPos = new Vector3(other.getBody().getBody().GetPosition().X, other.getBody().getBody().GetPosition().Y, 0);
+            Vector3 otherPos = new Vector3(other.getBody().getBody().GetPosition().X - parent.getBody().getBody().GetPosition().X,
+                other.getBody().getBody().GetPosition().Y - parent.getBody().getBody().GetPosition().Y, 0);
             Vector3 uP = new Vector3(0, 0, 1);
             if (counterclockwise)
             {
                 // The cross product with the z axis gives the direction perpendicular to the other
-                // body's position vector. Negating the axis reverses the sense of rotation.
+                // body's offset from this planet. Negating the axis reverses the sense of rotation.
                 Vector3 direction = Vector3.Cross(otherPos, -1 * uP);
                 orbitalDirection = Vector2.Normalize(new Vector2(direction.X, direction.Y));
             }

@@ -153,8 +153,9 @@ namespace Moonwalk
                 }
             }
             
-            // The same elapsed time is passed both as total time and as frame delta.
-            pfx.Update((float) delta.ElapsedGameTime.TotalSeconds, (float) delta.ElapsedGameTime.TotalSeconds);
+            // The effect ages its particles by the total game time and moves them by the frame
+            // delta.
+            pfx.Update((float) delta.TotalGameTime.TotalSeconds, (float) delta.ElapsedGameTime.TotalSeconds);
           
         }
 

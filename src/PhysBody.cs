@@ -114,9 +114,8 @@ namespace Moonwalk
                     isSensor = body.GetShapeList().IsSensor;
                 }
                 isBullet = body.IsBullet();
-                // Sets the body to the angle already stored, so that angle is kept rather than
-                // replaced by the body's current one.
-                setAngle(body_angle);
+                // The body's current rotation is what gets saved.
+                body_angle = body.GetAngle();
             }
             else if (!addedToWorldOnInitialization)
             {
@@ -139,6 +138,7 @@ namespace Moonwalk
             definition = new BodyDef();
             definition.IsBullet = isBullet;
             definition.Position = lastPosition.toVec2();
+            definition.Angle = body_angle;
             definition.AngularDamping = defaultdamping;
 
             massData = new MassData();
@@ -196,17 +196,15 @@ namespace Moonwalk
             definition = new BodyDef();
             definition.MassData.Mass = 1f;
             definition.Position = new Vec2(0f, 0f);
+            definition.FixedRotation = false;
+            definition.Angle = 2f;
+            definition.AngularDamping = defaultdamping;
             body = Game.getPhysics().getWorld().CreateBody(definition);
             shape = new PolygonDef();
             PolygonDef s = new PolygonDef();
             s.Density = 1f;
             s.SetAsBox(1f, 1f);
             s.Friction = defaultfriction;
-            // These definition fields are set after CreateBody has already run, so they do not
-            // reach this body.
-            definition.FixedRotation = false;
-            definition.Angle = 2f;
-            definition.AngularDamping = defaultdamping;
 
             body.CreateShape(s);
             body.SetMassFromShapes();
@@ -267,6 +265,7 @@ namespace Moonwalk
             pd.Density = 1f;
             pd.Restitution = 0.1f;
             pd.Friction = defaultfriction;
+            pd.VertexCount = polygonCoordinates.Length;
             body.CreateShape(pd);
             body.SetMassFromShapes();
             attachedToEnt = true;
@@ -298,6 +297,7 @@ namespace Moonwalk
                 cd.Filter.MaskBits = maskBits;
                 body.CreateShape(cd);
             }
+            this.categoryBits = categoryBits;
 
             massData = new MassData();
             massData.Mass = mass;
@@ -432,6 +432,7 @@ namespace Moonwalk
         {
             PolygonDef pd = new PolygonDef();
             pd.Vertices = points;
+            pd.VertexCount = points.Length;
             pd.IsSensor = true;
             pd.Density = 1f;
             pd.Restitution = defaultRestitution;

@@ -61,7 +61,8 @@ namespace Moonwalk
                   dir.Normalize();
                   // For example, at 2 units past the threshold with constraintForce 0.5, the force
                   // is 0.5 times 8, which is 4.
-                  dir *= constraintForce*distance*distance*distance; //Cubic scaling
+                  float excess = distance - constraintDistance;
+                  dir *= constraintForce*excess*excess*excess; //Cubic scaling
                   parent.getBody().applyForce(dir);
                }
                else if (distance < constraintDistance / 2.0f)
@@ -70,9 +71,9 @@ namespace Moonwalk
                      parent.getBody().getPosition();
                   Vector2 vel = parent.getBody().getVelocity();
                   dir.Normalize();
-                  // A negative dot means the body is moving away from the planet; subtracting it
-                  // then adds to the outward speed.
-                  float dot = Vector2.Dot(vel, dir); //Component of velocity in to planet
+                  // Only motion toward the planet is cancelled; a body moving away (negative dot)
+                  // keeps its speed.
+                  float dot = Math.Max(Vector2.Dot(vel, dir), 0f); //Component of velocity in to planet
                   Vector2 orth = dir;
                   orth.Normalize();
                   orth *= dot;

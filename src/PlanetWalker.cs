@@ -356,9 +356,9 @@ namespace Moonwalk
             // directly under the body.
             inAir = !(Vector2.Distance(playerHit, actualHit) < .05f);
 
-            // A hit closer than the player's radius means the body overlaps the surface, and no
+            // A hit closer than the walker's radius means the body overlaps the surface, and no
             // force is applied.
-            if (dist < Game.Player.getBody().getRadius() - .01f)
+            if (dist < parent.getBody().getRadius() - .01f)
             {
                 return Vector2.Zero;
             }

@@ -204,12 +204,12 @@ namespace Moonwalk
                     }
                     else if (((Ent)body.GetUserData()).hasSystem("Talkable"))
                     {
-                        // There is no break here, so a later Liftable in the same list still gets
-                        // picked up.
+                        // Like a pickup, only the first body found is talked to.
                         interactingNPC = (Ent)body.GetUserData();
                         Talkable t = (Talkable)interactingNPC.getSystem("Talkable");
                         t.talk();
                         parent.sendMessage(new Message(this, null, "Action", new object[] { "Talk" }));
+                        break;
                     }
                 }
             }

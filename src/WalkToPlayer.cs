@@ -124,6 +124,7 @@ namespace Moonwalk
             {
                 hitTimer = new Timer(750, TimerType.Milliseconds);
                 Vector2 towardAway = tangentToPlanet;
+                towardAway.Normalize();
                 Vector2 towardPlanet = planetToParent;
                 towardPlanet.Normalize();
                 // If the player sits below the enemy along its radial direction (dot below -0.2),

@@ -78,9 +78,10 @@ namespace Moonwalk
             }
             else
             {
-                // Range is checked by centre distance against the radius; dropping the target here
-                // skips firing for this frame, and a new one is picked next update.
-                if (Vector2.Distance(lastTarget.getBody().lastPosition,
+                // Range is checked by centre distance against the radius; a target that left the
+                // game (killed or removed) is dropped too. Dropping the target here skips firing
+                // for this frame, and a new one is picked next update.
+                if (!Game.Ents.ContainsKey(lastTarget.ID) || Vector2.Distance(lastTarget.getBody().lastPosition,
                     parent.getBody().lastPosition) > targetingRadius)
                 {
                     lastTarget = null;

@@ -12,8 +12,8 @@ namespace Moonwalk.Info
         public static ushort ENEMY_MASK = 0x0002;
         public static ushort GROUND_MASK = 0x0004;
         public static ushort ITEM_MASK = 0x0008;
-        public static ushort NPC_MASK = 0x0016;
-        public static ushort SENSOR_MASK = 0x0032;
+        public static ushort NPC_MASK = 0x0010;
+        public static ushort SENSOR_MASK = 0x0020;
         /// <summary>
         /// Row order is player, enemy, ground, item, npc, sensor. Each row lists the categories
         /// that group collides with.
@@ -24,7 +24,7 @@ namespace Moonwalk.Info
             (ushort)(PLAYER_MASK | ENEMY_MASK | ITEM_MASK | GROUND_MASK | NPC_MASK|SENSOR_MASK), // grnd  
             (ushort)(PLAYER_MASK | ENEMY_MASK | GROUND_MASK|SENSOR_MASK), // i
             (ushort)(GROUND_MASK | SENSOR_MASK ), // npc
-            (ushort)(PLAYER_MASK | ENEMY_MASK | ITEM_MASK | NPC_MASK) // sensor
+            (ushort)(PLAYER_MASK | ENEMY_MASK | ITEM_MASK | NPC_MASK | GROUND_MASK) // sensor
             };
 
         /// <summary>

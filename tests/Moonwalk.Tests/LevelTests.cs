@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Moonwalk.Levels;
 using Xunit;
@@ -50,6 +52,25 @@ namespace Moonwalk.Tests
                             Assert.True(field(level, name) != null, order[i] + " lacks " + name);
                     }
                 }
+            });
+        }
+
+        [Fact]
+        public void AnEntDefinedWithoutABodyJoinsTheGameAndDiesReleasingNothing()
+        {
+            f.Play(1);
+            f.Run(() =>
+            {
+                EntDefinition definition = new EntDefinition();
+                definition.name = "marker";
+                definition.systems = new List<system> { new EntReleaser() };
+                Ent marker = definition.makeEnt(new Vector2(1, 1));
+                Game.addEnt(marker);
+                Game.add_remove_ents();
+                Assert.Contains(marker, Game.Ents.Values);
+                marker.die();
+                Game.add_remove_ents();
+                Assert.DoesNotContain(marker, Game.Ents.Values);
             });
         }
 
@@ -107,6 +128,9 @@ namespace Moonwalk.Tests
                 f.Frames(1);
             }
             f.Run(() => Assert.True(walker.dust.getEffect().Sum(emitter => emitter.ActiveParticlesCount) > 0));
+            // Standing still, the dust dies away.
+            f.Frames(60);
+            f.Run(() => Assert.Equal(0, walker.dust.getEffect().Sum(emitter => emitter.ActiveParticlesCount)));
         }
     }
 }

@@ -23,6 +23,8 @@ namespace ProjectMercury.Emitters
         public Vector2 Velocity;
         /// <summary>Seconds since release.</summary>
         public float Age;
+        /// <summary>The emitter's total time at release, in seconds.</summary>
+        public float Inception;
         /// <summary>Lifetime in seconds.</summary>
         public float Term;
         public Color Colour;
@@ -79,6 +81,9 @@ namespace ProjectMercury.Emitters
 
         private List<Particle> particles = new List<Particle>();
 
+        /// <summary>The total time of the last Update; particles released after it start there.</summary>
+        private float totalSeconds;
+
         public int ActiveParticlesCount
         {
             get { return particles.Count; }
@@ -119,6 +124,7 @@ namespace ProjectMercury.Emitters
                 p.Position = position;
                 p.Velocity = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * speed + ReleaseImpulse;
                 p.Age = 0f;
+                p.Inception = totalSeconds;
                 p.Term = Term;
                 p.Colour = ReleaseColour;
                 p.Opacity = ReleaseOpacity;
@@ -128,14 +134,15 @@ namespace ProjectMercury.Emitters
             }
         }
 
-        /// <summary>Ages and moves the particles, drops expired ones and applies the modifiers.
-        /// Only elapsedSeconds is used.</summary>
+        /// <summary>Ages the particles by the total time since their release, moves them by
+        /// elapsedSeconds, drops expired ones and applies the modifiers.</summary>
         public void Update(float totalSeconds, float elapsedSeconds)
         {
+            this.totalSeconds = totalSeconds;
             for (int i = particles.Count - 1; i >= 0; i--)
             {
                 Particle p = particles[i];
-                p.Age += elapsedSeconds;
+                p.Age = totalSeconds - p.Inception;
                 if (p.Age >= p.Term)
                 {
                     particles.RemoveAt(i);
