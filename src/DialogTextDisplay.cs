@@ -83,22 +83,35 @@ namespace Moonwalk
             strokeColor = defaultStrokeColor;
             borderColor = defaultBorderColor;
             this.displayRate = displayRate;
+            loadAssets();
+        }
+
+        /// <summary>
+        /// Makes the timer and loads the font and avatar named by the fields; a display read from
+        /// XML gets them on its first update.
+        /// </summary>
+        public void loadAssets()
+        {
             displayTimer = new Timer(displayRate, TimerType.Seconds);
             Font = Game.contentManager.Load<SpriteFont>(font);
             // A failed avatar load falls back to the "ERROR" texture, but only when an asset name
-            // was given.
+            // was given; without one the box has no avatar.
             try
             {
                 this.avatar = Game.contentManager.Load<Texture2D>(avatarAsset);
             }
             catch {
-                if(!string.IsNullOrEmpty(avatar))
+                if(!string.IsNullOrEmpty(avatarAsset))
                     this.avatar = Game.contentManager.Load<Texture2D>("ERROR");
             }
         }
 
         public void update(GameTime delta)
         {
+            if (displayTimer == null)
+            {
+                loadAssets();
+            }
             if (!isDone)
             {
                     toDisplay = getStringToDisplay(delta);
@@ -106,7 +119,7 @@ namespace Moonwalk
         }
 
         /// <summary>
-        /// Render assumes update has run and an avatar exists, because avatar.Width is read.
+        /// Render assumes update has run. A box without an avatar starts its text at the left.
         /// </summary>
         public void render(GameTime delta)
         {
@@ -114,8 +127,9 @@ namespace Moonwalk
             SimpleGraphics.fillRect(new Rectangle((int)xPosition, (int)yPosition, (int)width, (int)height + 5), backgroundColor);
             SimpleGraphics.drawRect(new Rectangle((int)xPosition, (int)yPosition, (int)width, (int)height), borderColor);
 
-            Game.spriteBatch.Draw(avatar, new Vector2(this.xPosition+5, this.yPosition+10), Color.White);
-            Vector2 textPosition = new Vector2(this.xPosition + avatar.Width + 10, this.yPosition + 5);
+            if (avatar != null)
+                Game.spriteBatch.Draw(avatar, new Vector2(this.xPosition+5, this.yPosition+10), Color.White);
+            Vector2 textPosition = new Vector2(this.xPosition + avatarWidth() + 10, this.yPosition + 5);
             SimpleGraphics.drawStrokedText(toDisplay, Font, textPosition, textColor, strokeColor); 
             Game.spriteBatch.End();
         }
@@ -176,10 +190,15 @@ namespace Moonwalk
         {
             int[] retArray = new int[2];
             retArray[1] = currentLine;
-            // The window spans up to maxLinesPerPage lines before the current one, so older lines
+            // The window spans maxLinesPerPage lines, the current one included, so older lines
             // scroll off.
-            retArray[0] = Math.Max(0, currentLine - maxLinesPerPage);
+            retArray[0] = Math.Max(0, currentLine - maxLinesPerPage + 1);
             return retArray;
+        }
+
+        int avatarWidth()
+        {
+            return avatar == null ? 0 : avatar.Width;
         }
 
         string[] lines(string text)
@@ -219,7 +238,7 @@ namespace Moonwalk
         {
             // Assumes about 11 pixels per character. For example, width 400 with a 64-wide avatar
             // gives 30 characters per line.
-            int numCharsPerLine = (int)((width - avatar.Width - 5) / 11);
+            int numCharsPerLine = (int)((width - avatarWidth() - 5) / 11);
             
             string[] lines = this.lines(Text);
             List<string> output = new List<string>();

@@ -165,6 +165,7 @@ namespace Moonwalk
             TextReader reader = new StreamReader(filepath);
             XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
             Configuration loaded = (Configuration)serializer.Deserialize(reader);
+            reader.Close();
             return loaded;
         }
     }

@@ -217,6 +217,12 @@ namespace Moonwalk
                     inOptionsMode = true;
                 }
             }
+            // Once the options window has closed (which unpauses) and the press is released, the
+            // options can be opened again.
+            else if (!Game.paused)
+            {
+                inOptionsMode = false;
+            }
         }
     }
 }

@@ -199,8 +199,19 @@ namespace Moonwalk
             Vector2 mouseScreenPosition = new Vector2(mouseState.X, mouseState.Y);
             Vector2 mousePos = Vector2.Transform(mouseScreenPosition, Matrix.Invert(Game.transform));
             mousePos = Moonwalk.Info.Helpers.screenToWorld(mousePos);
-            entToPlace = fileSystem.loadEnt(entStringToPlace, mousePos);
-            entToPlace.getBody().init(mousePos, Vector2.Zero);
+            // A file that can't be loaded is shown in a dialog and ends placement, as a failed
+            // paste does.
+            try
+            {
+                entToPlace = fileSystem.loadEnt(entStringToPlace, mousePos);
+                entToPlace.getBody().init(mousePos, Vector2.Zero);
+            }
+            catch (Exception exc)
+            {
+                popupException(exc);
+                entPlacerActive = false;
+                return;
+            }
 
             Game.addEnt(entToPlace);
         }
@@ -243,25 +254,43 @@ namespace Moonwalk
 
         /// <summary>
         /// After loading, a new mouse Ent carries the existing sensor so selection and camera
-        /// follow work in the loaded map.
+        /// follow work in the loaded map. A map that can't be loaded is shown in a dialog.
         /// </summary>
         private void loadButton_Click(object sender, EventArgs e)
         {
-            currentMap = fileSystem.loadMap(loadBox.Text);
-            currentMap.Load();
-            // The load made a new physics world, so the sensor is rebuilt in it, and a new Input,
-            // which stays disabled while the editor is open.
-            reinit();
-            Game.input.disabled = true;
+            try
+            {
+                currentMap = fileSystem.loadMap(loadBox.Text);
+                currentMap.Load();
+                // The load made a new physics world, so the sensor is rebuilt in it, and a new
+                // Input, which stays disabled while the editor is open.
+                reinit();
+                Game.input.disabled = true;
 
-            mouseEnt = new Ent();
-            mouseEnt.addSystem(mouseSensor);
-            Game.addEnt(mouseEnt);
+                mouseEnt = new Ent();
+                mouseEnt.addSystem(mouseSensor);
+                Game.addEnt(mouseEnt);
+            }
+            catch (Exception exc)
+            {
+                popupException(exc);
+            }
         }
 
+        /// <summary>
+        /// A world size that is not a number, or a file that can't be written, is shown in a
+        /// dialog.
+        /// </summary>
         private void saveButton_Click(object sender, EventArgs e)
         {
-            fileSystem.SaveMap(new Map(true, new Vector2(float.Parse(worldSizeXbox.Text), float.Parse(worldSizeYbox.Text)), new FRect(0, 0, 0, 0)), saveBox.Text);
+            try
+            {
+                fileSystem.SaveMap(new Map(true, new Vector2(float.Parse(worldSizeXbox.Text), float.Parse(worldSizeYbox.Text)), new FRect(0, 0, 0, 0)), saveBox.Text);
+            }
+            catch (Exception exc)
+            {
+                popupException(exc);
+            }
         }
 
         /// <summary>
@@ -604,6 +633,7 @@ namespace Moonwalk
             {
                 popupException(exc);
             }
+            menuOpen = false;
         }
 
         private void mapXMLItem_Click(object sender, EventArgs e)
@@ -689,8 +719,8 @@ namespace Moonwalk
         }
 
         /// <summary>
-        /// Delete removes both the selected Ent and the Ent being placed when both exist. It fires
-        /// on every frame the key is held.
+        /// Delete removes both the selected Ent and the Ent still being placed when both exist; an
+        /// Ent already placed stays. Each one dies once, however long the key is held.
         /// </summary>
         private void manageDeletes(KeyboardState keyState)
         {
@@ -701,10 +731,12 @@ namespace Moonwalk
                     if (selectedEnt != null)
                     {
                         selectedEnt.die();
+                        selectedEnt = null;
                     }
-                    if (entToPlace != null)
+                    if (entToPlace != null && entPlacerActive)
                     {
                         entToPlace.die();
+                        entPlacerActive = false;
                     }
                 }
             }

@@ -100,6 +100,7 @@ namespace Moonwalk
         
         private void optionsWindow_Closed(object sender, WindowClosedEventArgs e)
         {
+            quitmanager.Remove((TomShane.Neoforce.Controls.Window)sender);
             Game.paused = false;
             Program.game.IsMouseVisible = false;
         }
@@ -111,10 +112,12 @@ namespace Moonwalk
             toSave.fullscreen = fullscreen.Checked;
             toSave.bloomOn = bloom.Checked;
             toSave.scrollingBackgroundOn = background.Checked;
-            // Double.Parse throws on text that is not a number, for example an empty spin box.
-            toSave.MusicVolume = (float)Double.Parse(musicVolume.Text);
-            toSave.SFXVolume = (float)Double.Parse(SFXVolume.Text);
-            toSave.VoiceVolume = (float)Double.Parse(voiceVolume.Text);
+            // A volume box whose text is not a number, for example an empty one, keeps the
+            // current volume.
+            double volume;
+            toSave.MusicVolume = Double.TryParse(musicVolume.Text, out volume) ? (float)volume : Game.config.MusicVolume;
+            toSave.SFXVolume = Double.TryParse(SFXVolume.Text, out volume) ? (float)volume : Game.config.SFXVolume;
+            toSave.VoiceVolume = Double.TryParse(voiceVolume.Text, out volume) ? (float)volume : Game.config.VoiceVolume;
             // Items look like "1280 x 720", so splitting gives "1280" and "720".
             Regex sep = new Regex(" x ");
             string[] resString = sep.Split(resolutions.Text);

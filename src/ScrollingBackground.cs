@@ -101,15 +101,13 @@ namespace Moonwalk
                 // Skipped while the zoom is infinite to avoid tiling with non-finite bounds.
                 if (!float.IsInfinity(Game.cameraController.currentZoom))
                 {
-                    // Start point backs off 1000/zoom from the camera, then is divided and
-                    // remultiplied by the texture size; with no rounding in between, the net start
-                    // is simply -1000/zoom.
-                    float x = (float)((Game.camera.Position.X - 1000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.X) / sprite.texture.Width);
-                    float y = (float)((Game.camera.Position.Y - 1000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.Y) / sprite.texture.Height);
-                    x *= sprite.texture.Width;
-                    y *= sprite.texture.Height;
-                    x -= Game.camera.Position.X;
-                    y -= Game.camera.Position.Y;
+                    // Start point backs off 1000/zoom from the layer's camera, snapped down to the
+                    // grid of scaled tiles, so the tiles stay in place as the camera moves over
+                    // them.
+                    float x = (float)Math.Floor((cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Position.X - 1000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.X) / (sprite.texture.Width * sprite.scale));
+                    float y = (float)Math.Floor((cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Position.Y - 1000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.Y) / (sprite.texture.Height * sprite.scale));
+                    x *= sprite.texture.Width * sprite.scale;
+                    y *= sprite.texture.Height * sprite.scale;
                     Game.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, transformMatrix: cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).ViewTransformationMatrix());
                     // Tiles cover 2000/zoom units per axis, stepping by the scaled texture size;
                     // e.g. zoom 0.5 covers 4000 units.

@@ -56,19 +56,19 @@ namespace Moonwalk
       public override void loadAssets()
       {
          displays = new List<DialogTextDisplay>();
-         if (texts == null || avatarAssets == null)
+         if (texts == null || avatarAssets == null || dialogLocations == null)
          {
             throw new System.Exception("Cannot initialize talkable " +
-               "system with null text or avatars.");
+               "system with null text, avatars or locations.");
          }
          int numDialogs = texts.Count;
 
-         // texts and avatarAssets are paired by index, so a length mismatch is rejected rather
-         // than reading past the shorter list.
-         if (avatarAssets.Count != numDialogs)
+         // texts, avatarAssets and dialogLocations are paired by index, so a length mismatch is
+         // rejected rather than reading past the shorter list.
+         if (avatarAssets.Count != numDialogs || dialogLocations.Count != numDialogs)
          {
             throw new System.Exception("Cannot initialize talkable " +
-               "system with unequal avatar asset length and text list length.");
+               "system with unequal avatar asset, location and text list lengths.");
          }
             
          float xOffset = 0;
@@ -94,7 +94,8 @@ namespace Moonwalk
                   xOffset = 25; yOffset = GameInfo.SCREENY - 200;
                   break;
                case ScreenLocation.Center:
-                  xOffset = GameInfo.SCREENX/2; yOffset = GameInfo.SCREENY/2;
+                  // The 400 by 200 box is centred on the screen.
+                  xOffset = GameInfo.SCREENX/2 - 200; yOffset = GameInfo.SCREENY/2 - 100;
                   break;
                default:
                   break;

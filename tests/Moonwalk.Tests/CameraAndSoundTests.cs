@@ -155,6 +155,10 @@ namespace Moonwalk.Tests
                 Assert.Equal(100 * background.Zooms[0], (after - before).Length(), 2);
                 Assert.Equal(0.5f, layer.Rotation);
                 Assert.True(backgroundDrawn());
+                // Far from the origin the tiles still cover the view.
+                Game.camera.Position = new Vector2(250000, -180000);
+                background.update(null);
+                Assert.True(backgroundDrawn());
             });
 
             Configuration original = Game.config;

@@ -119,6 +119,29 @@ namespace Moonwalk.Tests
                 Assert.DoesNotContain(part, Game.Ents.Values);
                 Assert.DoesNotContain(copy, Game.Ents.Values);
             });
+
+            // A pasted ent once put down stays when another one is deleted, which dies once
+            // however long Delete is held.
+            Ent npc = null;
+            f.Run(() =>
+            {
+                npc = Game.Ents.Values.First(e => e.hasSystem("Talkable"));
+                press("pasteItem_Click");
+                copy = Game.mapEditor.entToPlace;
+                Game.mapEditor.entPlacerActive = false;
+                clickOn(npc);
+                Assert.Same(npc, Game.mapEditor.selectedEnt);
+            });
+            f.Hold(Keys.Delete, true);
+            f.Frames(3);
+            f.Hold(Keys.Delete, false);
+            f.Frames(1);
+            f.Run(() =>
+            {
+                Assert.DoesNotContain(npc, Game.Ents.Values);
+                Assert.Single(Game.deadEnts, id => id == npc.ID);
+                Assert.Contains(copy, Game.Ents.Values);
+            });
             f.Tap(Keys.F1);
         }
 
@@ -143,7 +166,7 @@ namespace Moonwalk.Tests
         }
 
         [Fact]
-        public void PasteMapLoadsTheClipboardsMapAndOtherTextShowsTheErrorDialog()
+        public void PasteMapLoadsTheClipboardsMapAndOtherTextMissingFilesOrABadSizeShowTheErrorDialog()
         {
             f.Play(1);
             f.Tap(Keys.F1);
@@ -152,7 +175,10 @@ namespace Moonwalk.Tests
                 string[] running = Game.Ents.Values.Select(e => e.name ?? "").OrderBy(n => n).ToArray();
                 PhysicsManager before = Game.physics;
                 System.Windows.Forms.Clipboard.SetText(Game.fileSystem.SerializeMap(new Map(true, new Vector2(50000, 50000), new FRect(0, 0, 0, 0))));
+                // The right-click menu that Paste Map is picked from closes with it.
+                typeof(MapEditor).GetField("menuOpen", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game.mapEditor, true);
                 press("loadFromClipboard_Click");
+                Assert.False(field<bool>("menuOpen"));
                 Game.add_remove_ents();
                 Assert.NotSame(before, Game.physics);
                 Ent mouse = field<Ent>("mouseEnt");
@@ -166,6 +192,21 @@ namespace Moonwalk.Tests
                 Assert.Equal("Error", error.Text);
                 Assert.Same(mouse, field<Ent>("mouseEnt"));
                 Game.guiManager.Remove(error);
+
+                field<TextBox>("entPlaceBox").Text = "nosuchent.xml";
+                press("putEnt_Click");
+                Assert.False(Game.mapEditor.entPlacerActive);
+                field<TextBox>("loadBox").Text = "Maps/nosuchmap.xml";
+                press("loadButton_Click");
+                TextBox width = field<TextBox>("worldSizeXbox");
+                string size = width.Text;
+                width.Text = "wide";
+                press("saveButton_Click");
+                width.Text = size;
+                List<Dialog> errors = shown.OfType<Dialog>().ToList();
+                Assert.Equal(3, errors.Count);
+                Assert.All(errors, d => Assert.Equal("Error", d.Text));
+                errors.ForEach(Game.guiManager.Remove);
             });
             f.Tap(Keys.F1);
             f.Run(() => Assert.False(Game.input.disabled));

@@ -44,12 +44,15 @@ namespace Moonwalk.Tests
                     Assert.True(Game.paused);
                     Field<CheckBox>(o, "bloom").Checked = !original.bloomOn;
                     Field<SpinBox>(o, "SFXVolume").Text = "0.3";
+                    // A cleared box keeps its volume.
+                    Field<SpinBox>(o, "musicVolume").Text = "";
                     Field<ComboBox>(o, "resolutions").Text = "800 x 600";
                     Press(o, "applyChanges_MousePress");
 
                     Configuration saved = Game.fileSystem.loadConfiguration(GameFixture.CurrentConfig);
                     Assert.Equal(!original.bloomOn, saved.bloomOn);
                     Assert.Equal(0.3f, saved.SFXVolume);
+                    Assert.Equal(original.MusicVolume, saved.MusicVolume);
                     Assert.Equal(new Vector2(800, 600), saved.screenSize);
                     // Volumes and bloom apply at once; the screen size waits for a restart.
                     Assert.Equal(0.3f, GameInfo.SFXVOLUME);

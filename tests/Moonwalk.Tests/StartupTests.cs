@@ -39,6 +39,8 @@ namespace Moonwalk.Tests
                     File.Delete(GameFixture.CurrentConfig);
                     File.Delete(DefaultConfig);
                     Configuration loaded = Game.fileSystem.loadConfiguration(GameFixture.CurrentConfig);
+                    // Once read, the file is free for APPLY to write.
+                    new FileStream(GameFixture.CurrentConfig, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
                     Assert.True(File.Exists(DefaultConfig));
                     Configuration written = Game.fileSystem.loadConfiguration(DefaultConfig);
@@ -109,6 +111,15 @@ namespace Moonwalk.Tests
             Window before = null;
             f.Run(() => before = GameFixture.OptionsWindow());
             select(menu, 3);
+            f.Run(() =>
+            {
+                Assert.NotSame(before, GameFixture.OptionsWindow());
+                before = GameFixture.OptionsWindow();
+                before.Close();
+            });
+            // Once closed, the options open again.
+            f.Frames(1);
+            f.Tap(Keys.Enter);
             f.Run(() =>
             {
                 Assert.NotSame(before, GameFixture.OptionsWindow());
