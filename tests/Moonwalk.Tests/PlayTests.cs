@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Serialization;
+using Box2DX.Common;
 using Box2DX.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -94,6 +99,88 @@ namespace Moonwalk.Tests
                     hands.interact(new List<Body>());
                 Assert.True(talk.isComplete());
             });
+        }
+
+        [Fact]
+        public void DialogsWithoutAnAvatarReadFromXmlOrCentredOnTheScreenAreShown()
+        {
+            f.Play(1);
+            f.Run(() =>
+            {
+                GameTime tick = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(0.1));
+                DialogTextDisplay noAvatar = new DialogTextDisplay("Hello", "", "ZedFont", 25, 25, 400, 200, .05f);
+                DialogTextDisplay fromXml = (DialogTextDisplay)new XmlSerializer(typeof(DialogTextDisplay)).Deserialize(new StringReader(
+                    "<DialogTextDisplay><Text>Hello</Text><font>ZedFont</font><avatarAsset>pixel</avatarAsset>" +
+                    "<width>400</width><height>200</height><displayRate>0.05</displayRate></DialogTextDisplay>"));
+                foreach (DialogTextDisplay d in new[] { noAvatar, fromXml })
+                {
+                    for (int i = 0; i < 20; i++)
+                        d.update(tick);
+                    d.render(tick);
+                    Assert.True(d.isDone);
+                }
+
+                Talkable centred = new Talkable(with("Talkable"), new List<string> { "Hi" }, new List<string> { "pixel" });
+                centred.dialogLocations[0] = ScreenLocation.Center;
+                centred.loadAssets();
+                centred.talk();
+                DialogTextDisplay box = centred.currentDialogTextDisplay();
+                Assert.Equal(GameInfo.SCREENX / 2f, box.xPosition + box.width / 2);
+                Assert.Equal(GameInfo.SCREENY / 2f, box.yPosition + box.height / 2);
+            });
+        }
+
+        /// <summary>Gives 0.5 for every random draw, so a punt's mix of directions is fixed.</summary>
+        private class HalfRandom : Random
+        {
+            public override double NextDouble()
+            {
+                return 0.5;
+            }
+        }
+
+        /// <summary>
+        /// Puts the chaser against the player and lets a chase state of its own meet the contact.
+        /// Returns the share of the force on the player that points away from the chaser's planet.
+        /// </summary>
+        private float outwardShareOfThePunt(Func<Ent> chaserOf, Func<Ent, State> chaseOf)
+        {
+            float share = 0;
+            f.Run(() =>
+            {
+                Ent chaser = chaserOf();
+                ((Health)Game.Player.getSystem("Health")).currentHealth = 1e6f;
+                chaser.getBody().setPosition(besideThePlayer(Game.Player.getBody().getRadius() + chaser.getBody().getRadius() - 0.05f));
+                // Finds the contact without moving anything.
+                Game.physics.updateFrozen();
+                FieldInfo force = typeof(Body).GetField("Force", BindingFlags.NonPublic | BindingFlags.Instance);
+                Body player = Game.Player.getBody().getBody();
+                force.SetValue(player, new Vec2(0, 0));
+                chaseOf(chaser).update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
+                Vector2 punt = ((Vec2)force.GetValue(player)).toVector2();
+                Vector2 up = Vector2.Normalize(chaser.getBody().lastPosition - Game.closestPlanetTo(chaser).getBody().lastPosition);
+                share = Vector2.Dot(punt, up) / punt.Length();
+            });
+            return share;
+        }
+
+        [Fact]
+        public void TheEnemyPuntsThePlayerMostlyRadiallyAndTheBossAwayFromThePlanet()
+        {
+            Random random = Game.rand;
+            try
+            {
+                Game.rand = new HalfRandom();
+                f.Play(2);
+                // The enemy, a little higher than the player beside it, punts it down.
+                Assert.InRange(Math.Abs(outwardShareOfThePunt(() => with("Enemy"), e => new WalkToPlayer(e, false))), 0.9f, 1f);
+                f.Play(6);
+                Assert.InRange(outwardShareOfThePunt(() => ((SunBoss)Level.currentLevel).boss, e => new BossWalk(e, false)), 0.9f, 1f);
+            }
+            finally
+            {
+                Game.rand = random;
+            }
         }
 
         [Fact]
@@ -195,6 +282,7 @@ namespace Moonwalk.Tests
             {
                 turret = with("WeaponController");
                 enemy = with("Enemy");
+                ((Health)enemy.getSystem("Health")).currentHealth = 1e6f;
                 ((Health)Game.Player.getSystem("Health")).currentHealth = 1e6f;
                 Vector2 up = Vector2.Normalize(turret.getBody().lastPosition - Game.closestPlanetTo(turret).getBody().lastPosition);
                 along = new Vector2(-up.Y, up.X);
@@ -221,6 +309,15 @@ namespace Moonwalk.Tests
             Assert.NotEmpty(inside);
             Assert.All(inside, b => Assert.True(Vector2.Dot(Vector2.Normalize(b.getBody().lastVelocity), along) > 0.9f));
             Assert.Empty(holdEnemyAt(radius * 2));
+
+            // A target killed inside the radius is let go: nothing is fired at where it was.
+            Assert.NotEmpty(holdEnemyAt(radius * 0.5f));
+            f.Run(() => enemy.die());
+            f.Frames(2);
+            HashSet<int> earlier = null;
+            f.Run(() => earlier = new HashSet<int>(Game.Ents.Keys));
+            f.Frames(60);
+            f.Run(() => Assert.DoesNotContain(Game.Ents.Values, e => e.name == "Bullet" && !earlier.Contains(e.ID)));
         }
 
         [Fact]
