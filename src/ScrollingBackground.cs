@@ -109,11 +109,11 @@ namespace Moonwalk
                     x *= sprite.texture.Width * sprite.scale;
                     y *= sprite.texture.Height * sprite.scale;
                     Game.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.NonPremultiplied, transformMatrix: cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).ViewTransformationMatrix());
-                    // Tiles cover 2000/zoom units per axis, stepping by the scaled texture size;
-                    // e.g. zoom 0.5 covers 4000 units.
-                    for (float i = x; i < x + 2000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.X; i += sprite.texture.Width * sprite.scale)
+                    // Tiles cover 2000/zoom units per axis, plus the tile the snap backed off,
+                    // stepping by the scaled texture size; e.g. zoom 0.5 covers 4000 units.
+                    for (float i = x; i < x + 2000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.X + sprite.texture.Width * sprite.scale; i += sprite.texture.Width * sprite.scale)
                     {
-                        for (float j = y; j < y + 2000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.Y; j += sprite.texture.Height * sprite.scale)
+                        for (float j = y; j < y + 2000 / cameras.ElementAt<XNA2dCamera>(layers.IndexOf(sprite)).Zoom.Y + sprite.texture.Height * sprite.scale; j += sprite.texture.Height * sprite.scale)
                         {
                             Game.spriteBatch.Draw(sprite.texture, new Vector2(i, j), null, Color.White, 0f, Vector2.Zero, sprite.scale, SpriteEffects.None, sprite.layer);
                         }

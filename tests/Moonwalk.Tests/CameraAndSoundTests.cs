@@ -118,8 +118,8 @@ namespace Moonwalk.Tests
             Assert.False(orbit.renderingActive);
         }
 
-        /// <summary>Draws the background alone and tells whether it left any colour.</summary>
-        private static bool backgroundDrawn()
+        /// <summary>Draws the background alone and counts the pixels it coloured.</summary>
+        private static int backgroundPixels()
         {
             GraphicsDevice device = Game.spriteBatch.GraphicsDevice;
             using (RenderTarget2D target = new RenderTarget2D(device, GameInfo.SCREENX, GameInfo.SCREENY))
@@ -130,7 +130,7 @@ namespace Moonwalk.Tests
                 device.SetRenderTarget(null);
                 Color[] pixels = new Color[GameInfo.SCREENX * GameInfo.SCREENY];
                 target.GetData(pixels);
-                return pixels.Any(p => p != Color.Black);
+                return pixels.Count(p => p != Color.Black);
             }
         }
 
@@ -154,11 +154,11 @@ namespace Moonwalk.Tests
                 // The world moves 100 pixels on screen; the layer moves by its zoom factor of that.
                 Assert.Equal(100 * background.Zooms[0], (after - before).Length(), 2);
                 Assert.Equal(0.5f, layer.Rotation);
-                Assert.True(backgroundDrawn());
+                Assert.Equal(GameInfo.SCREENX * GameInfo.SCREENY, backgroundPixels());
                 // Far from the origin the tiles still cover the view.
-                Game.camera.Position = new Vector2(250000, -180000);
+                Game.camera.Position = new Vector2(248760, -177224);
                 background.update(null);
-                Assert.True(backgroundDrawn());
+                Assert.Equal(GameInfo.SCREENX * GameInfo.SCREENY, backgroundPixels());
             });
 
             Configuration original = Game.config;
@@ -170,7 +170,7 @@ namespace Moonwalk.Tests
                     Game.config.scrollingBackgroundOn = false;
                 });
                 f.Play(1);
-                f.Run(() => Assert.False(backgroundDrawn()));
+                f.Run(() => Assert.Equal(0, backgroundPixels()));
             }
             finally
             {
