@@ -79,7 +79,7 @@ namespace Moonwalk.Tests
         }
 
         [Fact]
-        public void NpcsPassThroughEnemiesAndSensorsThroughEachOtherWhileBothTouchTheGround()
+        public void NpcsAndSensorsPassThroughTheirOwnKindAndNpcsThroughEnemiesWhileBothTouchTheGround()
         {
             inAWorldOfItsOwn(() =>
             {
