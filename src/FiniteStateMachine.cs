@@ -64,7 +64,7 @@ namespace Moonwalk
                 State nextState = TransitionTable[currentState].getNextState();
                 // Reference comparison, so a state's own Equals override cannot suppress a
                 // transition.
-                if ((object)nextState != (object)currentState)
+                if (nextState != currentState)
                 {
                     // Exit runs before enter, and the next state receives the state it came from.
                     currentState.exit();

@@ -213,7 +213,7 @@ namespace Moonwalk
                 s.textureAssetName = "littleblock";
                 // Each cell starts at a random angle, at a radius of 11 to 13, because Next's
                 // upper bound of 14 is exclusive.
-                PhysBody b = new PhysBody(e, Helpers.polarToRectangular((float)(Helpers.generator.NextDouble() * Math.PI * 2.0), (float)Helpers.generator.Next(11, 14)), .1f, 0.0f);
+                PhysBody b = new PhysBody(e, Helpers.polarToRectangular((float)(Helpers.generator.NextDouble() * Math.PI * 2.0), Helpers.generator.Next(11, 14)), .1f, 0.0f);
                 b.lastPosition = new Vector2(10, 100);
                 physics.Add(b);
                 StaticMotion sm = new StaticMotion(e, Planets.ElementAt(0).name);

@@ -68,7 +68,7 @@ namespace Moonwalk {
                     Game.soundManager.playAt(c.collectionSound, e.getBody().lastPosition, 0f, 1f);
                 }
                 // Every collected item is reported and removed, not only fuel.
-                Moonwalk.Levels.Level.currentLevel.itemCollected((Collectable)e.getSystem("Collectable"));
+                Moonwalk.Levels.Level.currentLevel.itemCollected(c);
                 e.die();
             }
         }

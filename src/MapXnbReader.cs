@@ -10,7 +10,7 @@ namespace Moonwalk
         /// </summary>
         protected override Map Read(ContentReader input, Map existingInstance)
 		{
-            int length = (int)input.ReadInt32();
+            int length = input.ReadInt32();
             char[] chars = input.ReadChars(length);
             String processedString = new string(chars, 0, chars.Length);
 

@@ -110,7 +110,7 @@ namespace Moonwalk
         {
 
             pfx = new ParticleEffect();
-            EmitterCollection emc  = (EmitterCollection) Game.contentManager.Load<ParticleEffect>(asset);
+            EmitterCollection emc  = Game.contentManager.Load<ParticleEffect>(asset);
             
             // A deep copy is made so that each instance owns its own emitters; setImpulse changes
             // emitter state, and without the copy that change would reach the shared content

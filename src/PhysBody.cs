@@ -176,7 +176,7 @@ namespace Moonwalk
                 if (addedToWorldOnInitialization)
                 {
                     body = Game.getPhysics().getWorld().CreateBody(definition);
-                    body.CreateShape((ShapeDef)shape);
+                    body.CreateShape(shape);
                     // The saved mass is applied after the shape so that it replaces any mass
                     // worked out from the shape.
                     body.SetMass(massData);

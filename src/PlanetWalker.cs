@@ -283,7 +283,7 @@ namespace Moonwalk
                 Vector2 pos = parent.getBody().getPosition() - planet.getBody().getPosition();
                 pos.Normalize();
                 pos *= parent.getBody().getRadius();
-                ((List<ProjectMercury.Emitters.Emitter>)dust.getEffect())[0].ReleaseImpulse = parent.getBody().getVelocity() * 100f;
+                dust.getEffect()[0].ReleaseImpulse = parent.getBody().getVelocity() * 100f;
                 dust.trigger(parent.getBody().getPosition());
                 dust.trigger(parent.getBody().getPosition() - pos);
             }
@@ -300,11 +300,11 @@ namespace Moonwalk
                 Vector2 pos = parent.getBody().getPosition() - planet.getBody().getPosition();
                 pos.Normalize();
                 pos *= parent.getBody().getRadius();
-                ((List<ProjectMercury.Emitters.Emitter>)dust.getEffect())[0].ReleaseQuantity *= 5;
-                ((List<ProjectMercury.Emitters.Emitter>)dust.getEffect())[0].ReleaseImpulse = parent.getBody().getVelocity() * 100f;
+                dust.getEffect()[0].ReleaseQuantity *= 5;
+                dust.getEffect()[0].ReleaseImpulse = parent.getBody().getVelocity() * 100f;
                 dust.trigger(parent.getBody().getPosition());
                 dust.trigger(parent.getBody().getPosition() - pos);
-                ((List<ProjectMercury.Emitters.Emitter>)dust.getEffect())[0].ReleaseQuantity /= 5;
+                dust.getEffect()[0].ReleaseQuantity /= 5;
             }
         }
         private Vector2 getWalkForce(char direction)

@@ -47,9 +47,8 @@ namespace Moonwalk
             {
                 sprite.loadAssets();
             }
-            foreach (float z in Zooms)
+            foreach (float zoom in Zooms)
             {
-                var zoom = (float)z;
                 var cam = new XNA2dCamera(0, 0, GameInfo.SCREENX, GameInfo.SCREENY, Program.game);
                 cam.Zoom = new Vector2(zoom, zoom);
                 cameras.Add(cam);
@@ -63,9 +62,8 @@ namespace Moonwalk
                 this.layers = layers;
                 this.Zooms = zooms;
                 cameras = new List<XNA2dCamera>();
-                foreach (float z in zooms)
+                foreach (float zoom in zooms)
                 {
-                    var zoom = (float)z;
                     var cam = new XNA2dCamera(0, 0, GameInfo.SCREENX, GameInfo.SCREENY, Program.game);
                     cam.Zoom = new Vector2(zoom, zoom);
                     cameras.Add(cam);

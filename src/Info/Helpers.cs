@@ -87,7 +87,7 @@ namespace Moonwalk.Info
         {
             // Returns (r, theta), the reverse of the (theta, r) order polarToRectangular takes.
             // Example: (0, 2) gives (2, pi/2).
-            return new Vector2((float)other.Length(), (float)Math.Atan2(other.Y, other.X));
+            return new Vector2(other.Length(), (float)Math.Atan2(other.Y, other.X));
         }
 
         public static Vector2 toVector2(this Box2DX.Common.Vec2 other)

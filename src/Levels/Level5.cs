@@ -115,10 +115,10 @@ namespace Moonwalk.Levels
                 Ent e = new Ent();
                 // Groups of 4 platforms share one facing angle; the group index times pi/3.5/1.333
                 // spaces the groups.
-                float degree = (float)(Math.Floor((float)i / 4.0f) * Math.PI / 3.5 / 1.3333333333333333);
+                float degree = (float)(Math.Floor(i / 4.0f) * Math.PI / 3.5 / 1.3333333333333333);
                 // Platforms are placed every 2pi/28/1.333 radians, so 24 of them cover about 0.64
                 // of a full circle.
-                float angle = (float)(((float)i / 28.0f) * Math.PI * 2.0 / 1.3333333333333333);
+                float angle = (float)((i / 28.0f) * Math.PI * 2.0 / 1.3333333333333333);
                 // 1/cos of the angle between facing and position puts each platform on a straight
                 // line rather than a circle, e.g. equal angles give 1.
                 float distToP = (float)Math.Abs(1.0f / Math.Cos(degree - angle));
@@ -132,7 +132,7 @@ namespace Moonwalk.Levels
                 PhysBody body = new PhysBody(e,
                     Helpers.polarToRectangular(
                         angle,
-                        (float)(distToP * (6 + (Math.Floor((float)i/1.5f)/3.0f)))),
+                        (float)(distToP * (6 + (Math.Floor(i/1.5f)/3.0f)))),
                     (float)(75.0f*(1+(i%2))/200.0f),//width
                     6.0f/36.0f,//height
                     1000000,
@@ -160,8 +160,8 @@ namespace Moonwalk.Levels
                 Ent e = new Ent();
                 // Same layout as the first ring but with 3 per group, a pi/4 start and 16/9
                 // spacing.
-                float degree = (float)(Math.PI / 4 + Math.Floor((float)i / 3.0f) * Math.PI / 3 / (16.0/9.0));
-                float angle = (float)((float)(Math.PI / 4) + ((float)i / 18.0f) * Math.PI * 2.0 / (16.0 / 9.0));
+                float degree = (float)(Math.PI / 4 + Math.Floor(i / 3.0f) * Math.PI / 3 / (16.0/9.0));
+                float angle = (float)((float)(Math.PI / 4) + (i / 18.0f) * Math.PI * 2.0 / (16.0 / 9.0));
                 float distToP = (float)Math.Abs(1.0f / Math.Cos(degree - angle));
                 if (float.IsInfinity(distToP) || distToP > 100)
                 {
@@ -170,7 +170,7 @@ namespace Moonwalk.Levels
                 PhysBody body = new PhysBody(e,
                     Helpers.polarToRectangular(
                         angle,
-                        (float)(distToP * (5 + (Math.Floor((float)i / 1.5f) / 3.0f)))) + Game.Planets[1].getBody().getPosition(),
+                        (float)(distToP * (5 + (Math.Floor(i / 1.5f) / 3.0f)))) + Game.Planets[1].getBody().getPosition(),
                     (float)(75.0f * (1 + (i % 2)) / 200.0f),//width
                     6.0f / 36.0f,//height
                     1000000,
@@ -197,8 +197,8 @@ namespace Moonwalk.Levels
             {
                 Ent e = new Ent();
                 // Starts at 5pi/4, the opposite side from the second ring.
-                float degree = (float)(5 * Math.PI / 4 + Math.Floor((float)i / 3.0f) * Math.PI / 3 / (16.0 / 9.0));
-                float angle = (float)((5 * Math.PI / 4) + ((float)i / 18.0f) * Math.PI * 2.0 / (16.0 / 9.0));
+                float degree = (float)(5 * Math.PI / 4 + Math.Floor(i / 3.0f) * Math.PI / 3 / (16.0 / 9.0));
+                float angle = (float)((5 * Math.PI / 4) + (i / 18.0f) * Math.PI * 2.0 / (16.0 / 9.0));
                 float distToP = (float)Math.Abs(1.0f / Math.Cos(degree - angle));
                 if (float.IsInfinity(distToP) || distToP > 100)
                 {
@@ -207,7 +207,7 @@ namespace Moonwalk.Levels
                 PhysBody body = new PhysBody(e,
                     Helpers.polarToRectangular(
                         angle,
-                        (float)(distToP * (5 + (Math.Floor((float)i / 1.5f) / 3.0f)))) + Game.Planets[2].getBody().getPosition(), 
+                        (float)(distToP * (5 + (Math.Floor(i / 1.5f) / 3.0f)))) + Game.Planets[2].getBody().getPosition(), 
                     (float)(75.0f * (1 + (i % 2)) / 200.0f),//width
                     6.0f / 36.0f,//height
                     1000000,

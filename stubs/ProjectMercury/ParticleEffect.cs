@@ -9,7 +9,7 @@ using ProjectMercury.Emitters;
 namespace ProjectMercury
 {
     /// <summary>
-    /// A list of emitters. The game casts effects to this type and to List&lt;Emitter&gt;.
+    /// A list of emitters; every ParticleEffect is one.
     /// </summary>
     public class EmitterCollection : List<Emitter>
     {
