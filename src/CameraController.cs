@@ -139,12 +139,11 @@ namespace Moonwalk
             if (target != null)
             {
                 Vector2 v = Helpers.worldToScreen(Helpers.toVector2(target.getBody().getBody().GetPosition()));
-                Vector2 vplusVelocity = new Vector2(v.X, v.Y);
+                Vector2 vplusVelocity = v;
                 Vector2 velocity = new Vector2(target.getBody().getBody().GetLinearVelocity().X * WorldInfo.WORLD_TO_SCREEN, target.getBody().getBody().GetLinearVelocity().Y * WorldInfo.WORLD_TO_SCREEN);
                 // Aims at a point half a screen-space velocity ahead of the target.
                 vplusVelocity += velocity / 2;
-                Vector2 center = new Vector2(pos.X, pos.Y);
-                vplusVelocity -= center;
+                vplusVelocity -= pos;
                 float dist = vplusVelocity.Length();
                 Ent planetClosestToEnt = Game.closestPlanetTo(target);
                 Vector2 directionToGo = Vector2.Normalize(vplusVelocity);

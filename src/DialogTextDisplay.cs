@@ -177,13 +177,11 @@ namespace Moonwalk
             // Complete lines in the window are shown, plus the current line up to currentChar.
             toDrawLines.Add(wordWrappedLines.ElementAt(indices[1]).Substring(0, currentChar));
             StringBuilder s = new StringBuilder();
-            string toRet = "";
             foreach (string str in toDrawLines)
             {
                 s.Append(str);
             }
-            toRet = s.ToString();
-            return toRet;
+            return s.ToString();
         }
 
         int[] getLineWindow()

@@ -29,9 +29,8 @@ namespace Moonwalk
 
         public string SerializeEnt(EntDefinition thing)
         {
-            String toReturn = null;
             // StringWriter reports UTF-16, so the XML declaration produced here says utf-16.
-            StringBuilder builder = new StringBuilder(toReturn);
+            StringBuilder builder = new StringBuilder();
             StringWriter Utf8Writer = new StringWriter(builder);
             XmlSerializer serializer = new XmlSerializer(typeof(EntDefinition));
 
@@ -41,8 +40,7 @@ namespace Moonwalk
         }
         public string SerializeMap(Map thing)
         {
-            String toReturn = null;
-            StringBuilder builder = new StringBuilder(toReturn);
+            StringBuilder builder = new StringBuilder();
             StringWriter Utf8Writer = new StringWriter(builder);
             XmlSerializer serializer = new XmlSerializer(typeof(Map));
 

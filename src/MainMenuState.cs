@@ -83,8 +83,7 @@ namespace Moonwalk
 
         public MainMenuState()
         {
-            MenuButton[] buts = { newGameButton, resumeGameButton, quitGameButton, optionsButton};
-            this.buttons = buts;
+            this.buttons = new MenuButton[] { newGameButton, resumeGameButton, quitGameButton, optionsButton};
         }
 
         /// <summary>

@@ -40,8 +40,7 @@ namespace Moonwalk {
         {
             for (int i = 0; i < soundAssets.Count; i++)
             {
-                string soundString = soundAssets[i];
-                sounds.Add(Game.contentManager.Load<SoundEffect>(soundString));
+                sounds.Add(Game.contentManager.Load<SoundEffect>(soundAssets[i]));
             }
         }
 

@@ -158,7 +158,7 @@ namespace Moonwalk.Info
             {
                 return absoluteAngle;
             }
-            Vector2 planetVector = planet.getBody().lastPosition; ;
+            Vector2 planetVector = planet.getBody().lastPosition;
             Vector3 toPlanet = new Vector3(parent.getBody().lastPosition.X, parent.getBody().lastPosition.Y, 0) -
                                 new Vector3( planetVector.X,  planetVector.Y, 0);
             Vector3 zIn = new Vector3(0, 0, 1);
