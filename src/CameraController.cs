@@ -152,7 +152,7 @@ namespace Moonwalk
                 {
                     // The goal angle comes from the polar angle of the planet-to-target offset in
                     // screen space, shifted a quarter turn and negated.
-                    targetRot = -1*(Helpers.rectangularToPolar(v - Helpers.worldToScreen(planetClosestToEnt.getBody().lastPosition)).Y + (float)Math.PI / 2);
+                    targetRot = -1*(Helpers.rectangularToPolar(v - Helpers.worldToScreen(planetClosestToEnt.getBody().lastPosition)).Y + Helpers.QUARTERROTATION);
                 }
                 float factor;
                 // Within threshold pixels, velocity keeps its previous value and is not zeroed.

@@ -16,10 +16,10 @@ namespace Moonwalk
         public static Texture2D circle = Game.contentManager.Load<Texture2D>("circle");
         public static void drawEllipse(Vector2 center, float a, float b, float phi, Color color)
         {
-            // Center and semi-axes are scaled by 100. The scale assumes a 256-pixel circle
-            // texture, so a = 1 gives 200 pixels across. The origin is the top-left corner, so phi
-            // turns the ellipse about that corner, not its centre.
-            Game.spriteBatch.Draw(circle, 100f * center - new Vector2(100f * a, 100f * b), null, color, phi, Vector2.Zero, new Vector2(200f * a / 256, 200f * b / 256), SpriteEffects.None, 0);
+            // Center and semi-axes are scaled by WORLD_TO_SCREEN (100). The scale assumes a
+            // 256-pixel circle texture, so a = 1 gives 200 pixels across. The origin is the
+            // top-left corner, so phi turns the ellipse about that corner, not its centre.
+            Game.spriteBatch.Draw(circle, WorldInfo.WORLD_TO_SCREEN * center - new Vector2(WorldInfo.WORLD_TO_SCREEN * a, WorldInfo.WORLD_TO_SCREEN * b), null, color, phi, Vector2.Zero, new Vector2(200f * a / 256, 200f * b / 256), SpriteEffects.None, 0);
         }
 
         public static void fillRect(Rectangle rect,Color backgroundColor)

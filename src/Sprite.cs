@@ -102,7 +102,7 @@ namespace Moonwalk
          {
             Vector2 difference = this.pos - closestPlanet.getBody().lastPosition;
             Vector2 polarDifference = Helpers.rectangularToPolar(difference);
-            this.rot = polarDifference.Y + (float)Math.PI / 2f;
+            this.rot = polarDifference.Y + Helpers.QUARTERROTATION;
          }
       }
 

@@ -291,7 +291,7 @@ namespace Moonwalk.Levels
                 // Random angle with radius 11 or 12 (Next excludes 13). Even pads circle the
                 // origin; odd pads are offset by the position of Planets[1], so the map needs at
                 // least two planets. The angle plus pi/2 makes each pad tangent to its circle.
-                PhysBody me = new PhysBody(jumppad, Helpers.polarToRectangular(angle, Helpers.generator.Next(11, 13)) + (i % 2) * Game.Planets[1].getBody().getPosition(), 0.75f, .25f, 1000, (float)Math.PI / 2.0f + angle, .4f);
+                PhysBody me = new PhysBody(jumppad, Helpers.polarToRectangular(angle, Helpers.generator.Next(11, 13)) + (i % 2) * Game.Planets[1].getBody().getPosition(), 0.75f, .25f, 1000, Helpers.QUARTERROTATION + angle, .4f);
                 Sprite mySprite = new Sprite("jumppad", jumppad);
                 
                 mySprite.rotatesWithParent = true;
