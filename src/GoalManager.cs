@@ -34,12 +34,12 @@ namespace Moonwalk
         /// </summary>
         private Timer waitTimer = new Timer(5000, TimerType.Milliseconds);
         private SoundEffect alarmSound;
-        private SoundEffectInstance aSound;
+        private SoundEffectInstance alarmInstance;
 
         /// <summary>
         /// Non-null only between die() and the actual death, a 1 s delay.
         /// </summary>
-        private Timer waitTimer2;
+        private Timer deathTimer;
         private bool signalLost;
         private bool isDead;
 
@@ -47,7 +47,7 @@ namespace Moonwalk
         {
             zedfont = Game.contentManager.Load<SpriteFont>("ZedFont");
             alarmSound = Game.contentManager.Load<SoundEffect>("alarm");
-            aSound = alarmSound.CreateInstance();
+            alarmInstance = alarmSound.CreateInstance();
         }
 
         public void update(GameTime delta)
@@ -72,11 +72,11 @@ namespace Moonwalk
                 // The display turns yellow at the same point.
                 if (strength < 50)
                 {
-                    aSound.Play();
+                    alarmInstance.Play();
                 }
                 else
                 {
-                    aSound.Stop();
+                    alarmInstance.Stop();
                 }
             }
 
@@ -88,14 +88,14 @@ namespace Moonwalk
                     signalLost = false;
                 }
             }
-            if (waitTimer2 != null)
+            if (deathTimer != null)
             {
-                waitTimer2.increment(delta);
-                if (waitTimer2.hasTriggered())
+                deathTimer.increment(delta);
+                if (deathTimer.hasTriggered())
                 {
                     Level.currentLevel.isDead = true;
                     isDead = true;
-                    waitTimer2 = null;
+                    deathTimer = null;
                 }
                 // Held at zero every frame while the death delay runs, so the 5 s death message
                 // only starts counting once isDead is set.
@@ -116,7 +116,7 @@ namespace Moonwalk
         public void die()
         {
             waitTimer.reset();
-            waitTimer2 = new Timer(1000f, TimerType.Milliseconds);
+            deathTimer = new Timer(1000f, TimerType.Milliseconds);
         }
 
         public void render(GameTime delta)

@@ -12,7 +12,7 @@ namespace Moonwalk
 {
     public class Options
     {
-        Manager quitmanager;
+        Manager optionsManager;
         TomShane.Neoforce.Controls.Window optionsWindow;
         ComboBox resolutions;
         Label resolutionsLabel;
@@ -32,8 +32,8 @@ namespace Moonwalk
         /// </summary>
         public Options()
         {
-            quitmanager = new Manager(Program.game, Game.graphics, "Default");
-            quitmanager.Initialize();
+            optionsManager = new Manager(Program.game, Game.graphics, "Default");
+            optionsManager.Initialize();
         }
 
         public void popupOptions()
@@ -42,7 +42,7 @@ namespace Moonwalk
             Game.paused = true;
             Program.game.IsMouseVisible = true;
 
-            optionsWindow = new TomShane.Neoforce.Controls.Window(quitmanager);
+            optionsWindow = new TomShane.Neoforce.Controls.Window(optionsManager);
             // Roughly centres the window using the configured screen size.
             optionsWindow.Top = GameInfo.SCREENY / 2 - 175;
             optionsWindow.Left = GameInfo.SCREENX / 2 - 100;
@@ -53,9 +53,9 @@ namespace Moonwalk
             // here.
             populateResolutionsComboBox();
 
-            TomShane.Neoforce.Controls.Label musicVolumeLabel = new TomShane.Neoforce.Controls.Label(quitmanager);
-            Label SFXVolumeLabel = new Label(quitmanager);
-            Label voiceVolumeLabel = new Label(quitmanager);
+            TomShane.Neoforce.Controls.Label musicVolumeLabel = new TomShane.Neoforce.Controls.Label(optionsManager);
+            Label SFXVolumeLabel = new Label(optionsManager);
+            Label voiceVolumeLabel = new Label(optionsManager);
 
             initializeResolutionsComboBox();
             initializeResolutionsLabel();
@@ -92,7 +92,7 @@ namespace Moonwalk
             // Init is called only after every child has been added.
             optionsWindow.Init();  //done adding, initialize
 
-            quitmanager.Add(optionsWindow);  //add to the manager 
+            optionsManager.Add(optionsWindow);  //add to the manager 
 
             optionsWindow.Closed += new WindowClosedEventHandler(optionsWindow_Closed);
         }
@@ -100,7 +100,7 @@ namespace Moonwalk
         
         private void optionsWindow_Closed(object sender, WindowClosedEventArgs e)
         {
-            quitmanager.Remove((TomShane.Neoforce.Controls.Window)sender);
+            optionsManager.Remove((TomShane.Neoforce.Controls.Window)sender);
             Game.paused = false;
             Program.game.IsMouseVisible = false;
         }
@@ -140,7 +140,7 @@ namespace Moonwalk
                 || Game.config.bloomOn != toSave.bloomOn
                 || Game.config.scrollingBackgroundOn != toSave.scrollingBackgroundOn)
             {
-                TomShane.Neoforce.Controls.Dialog dial = new TomShane.Neoforce.Controls.Dialog(quitmanager);
+                TomShane.Neoforce.Controls.Dialog dial = new TomShane.Neoforce.Controls.Dialog(optionsManager);
                 dial.Description.Text = "Changes will not be made until game restarts.";
                 dial.Height = 100;
                 dial.CaptionVisible = false;
@@ -149,7 +149,7 @@ namespace Moonwalk
                 dial.BorderVisible = true;
                 dial.CloseButtonVisible = true;
                 dial.Init();
-                quitmanager.Add(dial);
+                optionsManager.Add(dial);
             
                 // The running game keeps its old screen size in memory, so layout based on
                 // Game.config stays matched to the real window.
@@ -172,7 +172,7 @@ namespace Moonwalk
 
         private void initializeDefaultsButton()
         {
-            defaults = new Button(quitmanager);
+            defaults = new Button(optionsManager);
             defaults.Text = "DEFAULT";
             defaults.Width = 100;
             defaults.Top = 205;
@@ -183,7 +183,7 @@ namespace Moonwalk
 
         private void initializeApplyChangesButton()
         {
-            applyChanges = new Button(quitmanager);
+            applyChanges = new Button(optionsManager);
             applyChanges.Text = "APPLY";
             applyChanges.Width = 100;
             applyChanges.Height = 50;
@@ -199,7 +199,7 @@ namespace Moonwalk
             voiceVolumeLabel.Top = 130;
             voiceVolumeLabel.Left = 15;
             // Each volume spin box is kept within 0.0 to 1.0.
-            voiceVolume = new SpinBox(quitmanager, SpinBoxMode.Range);
+            voiceVolume = new SpinBox(optionsManager, SpinBoxMode.Range);
             voiceVolume.Maximum = 1.0f;
             voiceVolume.Minimum = 0.0f;
             voiceVolume.Top = 145;
@@ -215,7 +215,7 @@ namespace Moonwalk
             musicVolumeLabel.Width = 150;
             musicVolumeLabel.Top = 75;
             musicVolumeLabel.Left = 15;
-            musicVolume = new SpinBox(quitmanager, SpinBoxMode.Range);
+            musicVolume = new SpinBox(optionsManager, SpinBoxMode.Range);
             musicVolume.Maximum = 1.0f;
             musicVolume.Minimum = 0.0f;
             musicVolume.Top = 90;
@@ -230,7 +230,7 @@ namespace Moonwalk
             SFXVolumeLabel.Width = 150;
             SFXVolumeLabel.Top = 15;
             SFXVolumeLabel.Left = 15;
-            SFXVolume = new SpinBox(quitmanager, SpinBoxMode.Range);
+            SFXVolume = new SpinBox(optionsManager, SpinBoxMode.Range);
             SFXVolume.Maximum = 1.0f;
             SFXVolume.Minimum = 0.0f;
             SFXVolume.Top = 35;
@@ -241,7 +241,7 @@ namespace Moonwalk
 
         private void initializeBackgroundCheckBox()
         {
-            background = new CheckBox(quitmanager);
+            background = new CheckBox(optionsManager);
             background.Text = "Parallax Background";
             background.Width = 150;
             background.Top = 95;
@@ -251,7 +251,7 @@ namespace Moonwalk
 
         private void initializeBloomCheckBox()
         {
-            bloom = new CheckBox(quitmanager);
+            bloom = new CheckBox(optionsManager);
             bloom.Text = "Bloom";
             bloom.Width = 150;
             bloom.Top = 75;
@@ -261,7 +261,7 @@ namespace Moonwalk
 
         private void initializeFullscreenCheckBox()
         {
-            fullscreen = new CheckBox(quitmanager);
+            fullscreen = new CheckBox(optionsManager);
             fullscreen.Text = "Fullscreen";
             fullscreen.Width = 150;
             fullscreen.Top = 55;
@@ -271,7 +271,7 @@ namespace Moonwalk
 
         private void initializeResolutionsLabel()
         {
-            resolutionsLabel = new Label(quitmanager);
+            resolutionsLabel = new Label(optionsManager);
             resolutionsLabel.Text = "Resolution";
             resolutionsLabel.Top = 15;
             resolutionsLabel.Left = 215;
@@ -289,7 +289,7 @@ namespace Moonwalk
 
         private void populateResolutionsComboBox()
         {
-            resolutions = new ComboBox(quitmanager);
+            resolutions = new ComboBox(optionsManager);
             // One entry per supported display mode, so the same size can appear once for each
             // refresh rate.
             DisplayModeCollection modes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes;
@@ -314,7 +314,7 @@ namespace Moonwalk
 
         public void render(GameTime delta)
         {
-            quitmanager.Draw(delta);
+            optionsManager.Draw(delta);
         }
 
         public void update(GameTime delta)
@@ -324,7 +324,7 @@ namespace Moonwalk
             {
                 return;
             }
-            quitmanager.Update(delta);
+            optionsManager.Update(delta);
         }
 
 

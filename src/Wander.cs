@@ -17,7 +17,7 @@ namespace Moonwalk
     /// </summary>
     public class Wander: State
     {
-        private Timer hitTimer;
+        private Timer turnTimer;
         public Ent parent;
         public Enemy enemySys;
         private int direction = 1;
@@ -31,7 +31,7 @@ namespace Moonwalk
         {
             // A zero-length timer triggers on the first update, so a fresh random interval is
             // drawn immediately.
-            hitTimer = new Timer(0, TimerType.Milliseconds);
+            turnTimer = new Timer(0, TimerType.Milliseconds);
             // Random start direction of 0 (left) or 1 (right).
             direction = Game.rand.Next(2);
             PlanetWalker walker = (PlanetWalker)parent.getSystem("PlanetWalker");
@@ -41,12 +41,12 @@ namespace Moonwalk
         public override void update(GameTime delta)
         {
             PlanetWalker walker = (PlanetWalker)parent.getSystem("PlanetWalker");
-            hitTimer.increment(delta);
-            if (hitTimer.hasTriggered())
+            turnTimer.increment(delta);
+            if (turnTimer.hasTriggered())
             {
                 // Interval is minWander to minWander + maxWander - 1 ms; maxWander must be
                 // positive or Random.Next throws.
-                hitTimer = new Timer(Game.rand.Next(enemySys.maxWander) + enemySys.minWander, TimerType.Milliseconds);
+                turnTimer = new Timer(Game.rand.Next(enemySys.maxWander) + enemySys.minWander, TimerType.Milliseconds);
                 direction = 1 - direction;
             }
             // While airborne the enemy is pulled down and does not steer; the empty else branches
