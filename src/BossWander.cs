@@ -9,7 +9,7 @@ namespace Moonwalk
     /// </summary>
     public class BossWander : State
     {
-        private Timer hitTimer;
+        private Timer turnTimer;
         public Ent parent;
         public SunBossEnemy enemySys;
         int direction = 1;
@@ -24,7 +24,7 @@ namespace Moonwalk
         {
             // A zero-length timer fires on the first update, so a random interval is picked at
             // once.
-            hitTimer = new Timer(0, TimerType.Milliseconds);
+            turnTimer = new Timer(0, TimerType.Milliseconds);
             direction = Game.rand.Next(2);
             PlanetWalker walker = (PlanetWalker)parent.getSystem("PlanetWalker");
             walker.walkForce = enemySys.wanderSpeed;
@@ -34,27 +34,27 @@ namespace Moonwalk
             parent.sendMessage(new Message(enemySys, "AnimationSystem", "AnimationType",
                 new Object[] { "Run" }));
             PlanetWalker walker = (PlanetWalker)parent.getSystem("PlanetWalker");
-            hitTimer.increment(delta);
-            if (hitTimer.hasTriggered())
+            turnTimer.increment(delta);
+            if (turnTimer.hasTriggered())
             {
                 // Interval is minWander plus a random value below maxWander, so between 3000 and
                 // 8999 ms by default.
-                hitTimer = new Timer(Game.rand.Next(enemySys.maxWander) + enemySys.minWander, TimerType.Milliseconds);
+                turnTimer = new Timer(Game.rand.Next(enemySys.maxWander) + enemySys.minWander, TimerType.Milliseconds);
                 direction = 1 - direction;
             }
-            Vector2 closestEnemy = new Vector2(0, 0);
-            Vector2 playerPos = parent.getBody().getPosition();
+            Vector2 closestForceField = new Vector2(0, 0);
+            Vector2 myPos = parent.getBody().getPosition();
             float dis = float.MaxValue;
             foreach (Ent e in Game.Ents.Values)
             {
                 if(e.getSystem("ForceField")!=null)
                 {
                     Vector2 forcePos = e.getBody().getPosition();
-                    float enemyDist = (playerPos - forcePos).Length();
-                    if (enemyDist < dis)
+                    float forceFieldDist = (myPos - forcePos).Length();
+                    if (forceFieldDist < dis)
                     {
-                        closestEnemy = forcePos;
-                        dis = enemyDist;
+                        closestForceField = forcePos;
+                        dis = forceFieldDist;
                     }
                 }
             }
@@ -63,14 +63,14 @@ namespace Moonwalk
             if (dis < 3)
             {
 
-                Vector2 myDir = playerPos - Game.closestPlanetTo(parent).getBody().getPosition();
-                Vector2 otherDir = closestEnemy - Game.closestPlanetTo(parent).getBody().getPosition();
+                Vector2 myDir = myPos - Game.closestPlanetTo(parent).getBody().getPosition();
+                Vector2 otherDir = closestForceField - Game.closestPlanetTo(parent).getBody().getPosition();
                 Vector2 rotatedV = new Vector2(-1 * myDir.Y, myDir.X);
 
                 if (Vector2.Dot(rotatedV, otherDir) > 0 && direction == 1 
                     || Vector2.Dot(rotatedV, otherDir) < 0 && direction == 0)
                 {
-                    hitTimer = new Timer(Game.rand.Next(enemySys.maxWander) + enemySys.minWander, TimerType.Milliseconds);
+                    turnTimer = new Timer(Game.rand.Next(enemySys.maxWander) + enemySys.minWander, TimerType.Milliseconds);
                     direction = 1 - direction;
                 }
             }

@@ -84,17 +84,17 @@ namespace Moonwalk
         public List<Ent> listenHits()
         {
             List<Body> collisions = Game.physics.collisionsOf(parent.getBody());
-            List<Ent> virtualCollisions = new List<Ent>();
+            List<Ent> ents = new List<Ent>();
             foreach (Body b in collisions)
             {
                 // Bodies without an Ent as user data are skipped.
-                Ent me = (Ent)b.GetUserData();
-                if (me != null)
+                Ent other = (Ent)b.GetUserData();
+                if (other != null)
                 {
-                    virtualCollisions.Add(me);
+                    ents.Add(other);
                 }
             }
-            return virtualCollisions;
+            return ents;
         }
 
         public override void render(Microsoft.Xna.Framework.GameTime delta)

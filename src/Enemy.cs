@@ -49,17 +49,17 @@ namespace Moonwalk
             WalkToPlayer attack = new WalkToPlayer(this.parent,alwayswalks);
             Wander wander = new Wander(this.parent);
             //createTransitions
-            WalkToPlayerTransition atwtransiton = new WalkToPlayerTransition(attack, wander, this.parent);
+            WalkToPlayerTransition attackToWander = new WalkToPlayerTransition(attack, wander, this.parent);
             
-            WanderTransition watransition = new WanderTransition(wander, attack, this.parent);
+            WanderTransition wanderToAttack = new WanderTransition(wander, attack, this.parent);
 
             //create vector < Transitions > => add Transitions to vector
-            List<Transition> trans = new List<Transition>();
-            trans.Add(atwtransiton);
-            trans.Add(watransition);
+            List<Transition> transitions = new List<Transition>();
+            transitions.Add(attackToWander);
+            transitions.Add(wanderToAttack);
 
             //set start state
-            AI = new FiniteStateMachine(wander, trans);
+            AI = new FiniteStateMachine(wander, transitions);
         }
         public override Ent getParent()
         {

@@ -103,9 +103,9 @@ namespace Moonwalk
       /// </summary>
       public override void loadAssets()
       {
-         foreach (ReleaseVelHelper ent in aggregates) {
-            ent.ent = ent.entDef.makeEnt(ent.entDef.spawnLocation);
-            ent.ent.loadAssets();
+         foreach (ReleaseVelHelper vPair in aggregates) {
+            vPair.ent = vPair.entDef.makeEnt(vPair.entDef.spawnLocation);
+            vPair.ent.loadAssets();
          }
       }
 

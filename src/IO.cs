@@ -31,21 +31,21 @@ namespace Moonwalk
         {
             // StringWriter reports UTF-16, so the XML declaration produced here says utf-16.
             StringBuilder builder = new StringBuilder();
-            StringWriter Utf8Writer = new StringWriter(builder);
+            StringWriter stringWriter = new StringWriter(builder);
             XmlSerializer serializer = new XmlSerializer(typeof(EntDefinition));
 
-            serializer.Serialize(Utf8Writer, thing);
-            Utf8Writer.Close();
+            serializer.Serialize(stringWriter, thing);
+            stringWriter.Close();
             return builder.ToString();
         }
         public string SerializeMap(Map thing)
         {
             StringBuilder builder = new StringBuilder();
-            StringWriter Utf8Writer = new StringWriter(builder);
+            StringWriter stringWriter = new StringWriter(builder);
             XmlSerializer serializer = new XmlSerializer(typeof(Map));
 
-            serializer.Serialize(Utf8Writer, thing);
-            Utf8Writer.Close();
+            serializer.Serialize(stringWriter, thing);
+            stringWriter.Close();
             return builder.ToString();
         }
 
@@ -78,7 +78,7 @@ namespace Moonwalk
             // asset names without one. Paths shorter than four characters throw.
             String noXNBEnding = filepath.Substring(0,filepath.Length-4);
             Ent oldAssetEnt = Game.contentManager.Load<Ent>(noXNBEnding);
-            EntDefinition defo = new EntDefinition(oldAssetEnt, "", false, pos);//returns an entity with the loaded in ervyth.ing
+            EntDefinition defo = new EntDefinition(oldAssetEnt, "", false, pos);//returns an entity with the loaded in everything
             // The asset instance leaves the game once its definition is taken. Its physics body is
             // removed only after the copy is built.
             Game.removeEnt(oldAssetEnt);
@@ -108,8 +108,8 @@ namespace Moonwalk
         {
             StringReader stringReader = new StringReader(source);
             XmlSerializer serializer = new XmlSerializer(typeof(Map));
-            Map defo = (Map)(serializer.Deserialize(stringReader));
-            return defo;
+            Map map = (Map)(serializer.Deserialize(stringReader));
+            return map;
         }
 
         public Map loadMap(String filepath)
@@ -117,8 +117,8 @@ namespace Moonwalk
             String noXNBEnding = filepath.Substring(0, filepath.Length - 4);
             // Content loads are cached per asset name. The XML round trip returns a separate copy,
             // so edits don't reach the cached one.
-            Map oldAssetEnt = Game.contentManager.Load<Map>(noXNBEnding);
-            String source = SerializeMap(oldAssetEnt); 
+            Map oldAssetMap = Game.contentManager.Load<Map>(noXNBEnding);
+            String source = SerializeMap(oldAssetMap); 
             return loadMapFromSource(source);
         }
 

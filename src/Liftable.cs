@@ -57,15 +57,15 @@ namespace Moonwalk
 
         public Joint pickUp(Ent player)
         {
-            DistanceJointDef Jdisk = new DistanceJointDef();
-            Jdisk.Body1 = player.getBody().getBody();
-            Jdisk.Body2 = this.getParent().getBody().getBody();
+            DistanceJointDef jointDef = new DistanceJointDef();
+            jointDef.Body1 = player.getBody().getBody();
+            jointDef.Body2 = this.getParent().getBody().getBody();
             // Only the player's radius is scaled, so the joint holds the bodies just past
             // touching. Radii 1 and 2 give 1 + 2.02 = 3.02.
-            Jdisk.Length = parent.getBody().getRadius() + (player.getBody().getRadius())*1.01f;
+            jointDef.Length = parent.getBody().getRadius() + (player.getBody().getRadius())*1.01f;
             // The two joined bodies do not collide with each other.
-            Jdisk.CollideConnected = false;
-            return Game.physics.getWorld().CreateJoint(Jdisk);
+            jointDef.CollideConnected = false;
+            return Game.physics.getWorld().CreateJoint(jointDef);
         }
 
         public void throws(Vector2 v)

@@ -43,9 +43,9 @@ namespace Moonwalk
             if (fromRunningGame)
             {
                 definedEnts = new List<EntDefinition>();
-                foreach (int gitEntId in Game.Ents.Keys)
+                foreach (int entId in Game.Ents.Keys)
                 {
-                    Ent e = Game.Ents[gitEntId];
+                    Ent e = Game.Ents[entId];
                     EntDefinition entDefinition;
                     if (e.hasSystem("PhysBody"))
                     {

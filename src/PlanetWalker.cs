@@ -330,7 +330,7 @@ namespace Moonwalk
 
             // Tilts the push further towards the ground as walkForce grows or the planet shrinks,
             // capped at 45 degrees.
-            float migOffset = System.Math.Min(10 * walkForce / planet.getBody().getRadius() , (float)(System.Math.PI / 4));
+            float tiltOffset = System.Math.Min(10 * walkForce / planet.getBody().getRadius() , (float)(System.Math.PI / 4));
             ray.P1 = playerPos.toVec2();
             
             ray.P2 = planet.getBody().lastPosition.toVec2();
@@ -374,7 +374,7 @@ namespace Moonwalk
                 case 'D':
                 {
                     Vector2 sendVec = Vector2.Transform(playerDirection,
-                        Matrix.CreateRotationZ((float)(System.Math.PI / 4 + migOffset)));
+                        Matrix.CreateRotationZ((float)(System.Math.PI / 4 + tiltOffset)));
                                         
                     
                     Vector2 normalized = Vector2.Normalize(new Vector2(sendVec.X, sendVec.Y));
@@ -388,14 +388,14 @@ namespace Moonwalk
                     if (velocity > 3)
                         return Vector2.Zero;
                     
-                    // Dividing by cos(migOffset) keeps the part along the surface the same size
+                    // Dividing by cos(tiltOffset) keeps the part along the surface the same size
                     // after the extra tilt.
-                    return normalized * (1f/(float)System.Math.Cos(migOffset)) * distDamping;
+                    return normalized * (1f/(float)System.Math.Cos(tiltOffset)) * distDamping;
                 }
                 case 'A':
                 {
                     Vector2 sendVec = Vector2.Transform(playerDirection,
-                        Matrix.CreateRotationZ((float)(-(System.Math.PI / 4 + migOffset))));
+                        Matrix.CreateRotationZ((float)(-(System.Math.PI / 4 + tiltOffset))));
 
 
                     Vector2 normalized = Vector2.Normalize(new Vector2(sendVec.X, sendVec.Y));
@@ -405,7 +405,7 @@ namespace Moonwalk
                     if (velocity > 3)
                         return Vector2.Zero;
                     
-                    return normalized * (1f / (float)System.Math.Cos(migOffset)) * distDamping;
+                    return normalized * (1f / (float)System.Math.Cos(tiltOffset)) * distDamping;
                 }
                 case 'S':
                 {

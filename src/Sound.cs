@@ -99,20 +99,20 @@ namespace Moonwalk {
             if (m.header == "Action")
             {
                 // Action messages carry the action name as a string in their first value.
-                string m2 = (string)m.values[0];
-                if (m2=="Throw")
+                string action = (string)m.values[0];
+                if (action=="Throw")
                 {
                     Play(playUponThrow);
                 }
-                else if (m2 == "Pickup")
+                else if (action == "Pickup")
                 {
                     Play(playUponPickup);
                 }
-                else if (m2 == "Jump")
+                else if (action == "Jump")
                 {
                     Play(playUponJump);
                 }
-                else if (m2 == "Walk")
+                else if (action == "Walk")
                 {
                     Play(playUponWalk);
                 }

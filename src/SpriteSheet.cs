@@ -85,19 +85,19 @@ namespace Moonwalk
             {
                 List<Sprite> frames = new List<Sprite>();
                 List<float> frameDurations = new List<float>();
-                int torch = 0;
-                while (torch < tex.Width)
+                int leftX = 0;
+                while (leftX < tex.Width)
                 {
                     // Transparent cells are skipped, so frames do not have to be contiguous. A
                     // partial cell at the right edge can still be sampled and throw.
-                    if (!isEmpty(row, torch / spriteSize))
+                    if (!isEmpty(row, leftX / spriteSize))
                     {
                         Sprite tempSprite = new Sprite(asset);
-                        tempSprite.setRectangle(new Rectangle(torch, row * spriteSize, spriteSize, spriteSize));
+                        tempSprite.setRectangle(new Rectangle(leftX, row * spriteSize, spriteSize, spriteSize));
                         frames.Add(tempSprite);
                         frameDurations.Add(timeStep);
                     }
-                    torch += spriteSize;
+                    leftX += spriteSize;
                 }
                 // Every frame uses the same duration, timeStep.
                 animations.Add(new Animation(parent, frames, frameDurations, types[row]));

@@ -55,13 +55,13 @@ namespace Moonwalk
 
         public override void update(GameTime delta)
         {
-            Ent ent = Game.closestPlanetTo(parent);
+            Ent planet = Game.closestPlanetTo(parent);
             PlanetWalker walker = (PlanetWalker)parent.getSystem("PlanetWalker");
             // Both offsets are taken from the centre of the planet nearest this enemy, so the
             // player's direction is judged relative to that planet even if the player stands on
             // another.
-            Vector2 planetToPlayer = (Game.Player.getBody().getPosition() - ent.getBody().getPosition());
-            Vector2 planetToParent = parent.getBody().getPosition() - ent.getBody().getPosition();
+            Vector2 planetToPlayer = (Game.Player.getBody().getPosition() - planet.getBody().getPosition());
+            Vector2 planetToParent = parent.getBody().getPosition() - planet.getBody().getPosition();
             // Rotating the radial vector by 90 degrees gives the surface tangent; a positive dot
             // product with it means the player lies on the walkRight side.
             Vector2 tangentToPlanet = new Vector2(-1 * planetToParent.Y, planetToParent.X);

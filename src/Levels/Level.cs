@@ -267,10 +267,10 @@ namespace Moonwalk.Levels
             List<string> enemyDialog = new List<string>();
             enemyDialog.Add("Foo bar foo bar foo.");
             enemyDialog.Add("Baz quz baz quz baz.");
-            List<string> enemyDides = new List<string>();
-            enemyDides.Add("playertemplate");
-            enemyDides.Add("enemy");
-            Talkable enemyTalkable = new Talkable(enemyEnt, enemyDialog, enemyDides);
+            List<string> enemyAvatars = new List<string>();
+            enemyAvatars.Add("playertemplate");
+            enemyAvatars.Add("enemy");
+            Talkable enemyTalkable = new Talkable(enemyEnt, enemyDialog, enemyAvatars);
             enemyEnt.addSystem(enemyTalkable);
             Game.physics.Add(enemyBody);
             enemyEnt.addSystem(enemyBody);

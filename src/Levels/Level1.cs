@@ -68,8 +68,8 @@ namespace Moonwalk.Levels
             // The level is won only by touching the ship after the part has been collected.
             if (partCollected)
             {
-                List<Body> ets = Game.physics.collisionsOf(theShip.getBody());
-                foreach (Body b in ets)
+                List<Body> collisions = Game.physics.collisionsOf(theShip.getBody());
+                foreach (Body b in collisions)
                     if (((Ent)b.GetUserData()).Equals(Game.Player))
                     {
                         levelWon = true;

@@ -58,28 +58,28 @@ namespace Moonwalk.Levels
             Game.add_remove_ents();
 
             // The map must provide entities named "Ship", "part" and "boss". A missing one throws.
-            List<Ent> temp = Game.getEntsWithName("Ship");
-            if (temp.Count > 0)
+            List<Ent> ships = Game.getEntsWithName("Ship");
+            if (ships.Count > 0)
             {
-                theShip = temp[0];
+                theShip = ships[0];
             }
             else
             {
                 throw new Exception("Test level needs an Ent named Ship");
             }
-            List<Ent> temp2 = Game.getEntsWithName("part");
-            if (temp2.Count > 0)
+            List<Ent> parts = Game.getEntsWithName("part");
+            if (parts.Count > 0)
             {
-                thePart = temp2[0];
+                thePart = parts[0];
             }
             else
             {
                 throw new Exception("Test level needs an Ent named Part");
             }
-            List<Ent> temp3 = Game.getEntsWithName("boss");
-            if (temp3.Count > 0)
+            List<Ent> bosses = Game.getEntsWithName("boss");
+            if (bosses.Count > 0)
             {
-                boss = temp3[0];
+                boss = bosses[0];
             }
             else
             {
