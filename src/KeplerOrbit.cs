@@ -45,10 +45,10 @@ namespace Moonwalk
             this.eccentricity = eccentricity;
             // a = distance / e and b = sqrt(a²(1 - e²)). Example: distance 3 and e 0.6 give a = 5
             // and b = 4.
-            float latusRectum = Vector2.Distance(focus, center);
+            float focusToCenter = Vector2.Distance(focus, center);
             if (eccentricity != 0)
             {
-                this.a = latusRectum / eccentricity;
+                this.a = focusToCenter / eccentricity;
                 // Only 0 < e < 1 gives a real b. For e ≥ 1 the root is taken of a negative number.
                 this.b = (float)Math.Sqrt(-a * a * (eccentricity * eccentricity - 1));
             }
